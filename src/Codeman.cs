@@ -1,9 +1,7 @@
-using Ash_Inet2.Interop;
 using Ash_Lang2.Interop;
 using MusicStudio.Interop;
 using LangID2.Interop;
 using Playlist.Interop;
-using Peru.Interop;
 
 namespace AudioRecorderFree
 {

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using Common;
-using Common.Classes;
 using AudioRecorderFree.Dialogs;
 using System.ComponentModel;
 using Ash_Lang2.Interop;
@@ -762,7 +761,7 @@ namespace AudioRecorderFree.Classes
                 string ext = Utils.getFileExtensionFromFilePath(path);
                 if (ext == null || ext.Length < 1)
                 {
-                    valid = false;
+                    return;
                 }
                 ext = ext.ToLower();
                 if (!extensions.Contains(ext))

@@ -1,4 +1,3 @@
-using Common.Extensions;
 using Common.Logging.Interfaces;
 using LangID2.Interop;
 using Playlist.Interop;

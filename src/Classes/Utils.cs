@@ -146,7 +146,7 @@ namespace AudioRecorderFree.Classes
 
         // find anchestor object of the control, in which event occured
         public static T FindAnchestor<T>(System.Windows.DependencyObject current, bool bReturnTopMost = false)
-            where T : System.Windows.DependencyObject
+            where T : class
         {
             // Walks up the visual tree starting at current itself. With bReturnTopMost it recurses
             // from each match's parent, so the outermost T wins; otherwise the nearest one is
@@ -158,12 +158,12 @@ namespace AudioRecorderFree.Classes
                     if (bReturnTopMost)
                     {
                         System.Windows.DependencyObject dependencyObject =
-                            FindAnchestor<T>(System.Windows.Media.VisualTreeHelper.GetParent(current), bReturnTopMost);
+                            FindAnchestor<T>(System.Windows.Media.VisualTreeHelper.GetParent(current), bReturnTopMost) as System.Windows.DependencyObject;
 
-                        if (dependencyObject != null && dependencyObject is T) return (T)dependencyObject;
+                        if (dependencyObject != null && dependencyObject is T) return (T)(object)dependencyObject;
                     }
 
-                    return (T)current;
+                    return (T)(object)current;
                 }
                 if (current == null) return default(T);
                 current = System.Windows.Media.VisualTreeHelper.GetParent(current);
@@ -356,6 +356,15 @@ namespace AudioRecorderFree.Classes
             }
 
             return fileExtension;
+        }
+
+        /// <summary>
+        /// Peru times (TrackBase.Date) are milliseconds since 1970-01-01 UTC; the result is local
+        /// time.
+        /// </summary>
+        public static DateTime getDateTimeFromPeruTime(long lMilliseconds)
+        {
+            return DateTimeOffset.FromUnixTimeMilliseconds(lMilliseconds).LocalDateTime;
         }
     }
 }

@@ -1,7 +1,6 @@
 using AudioRecorderFree.Classes;
 using AudioRecorderFree.Interfaces;
 using MusicStudio.Interop.Classes;
-using ShortCuts;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -13,11 +13,8 @@ using System.Windows.Threading;
 
 
 using Common;
-using Common.Classes;
-using Common.Interfaces;
 
 using AudioRecorderFree.Classes;
-using AudioRecorderFree.Windows;
 using AudioRecorderFree.Dialogs;
 
 #endregion Using Directives

@@ -14,7 +14,7 @@ namespace AudioRecorderFree.Dialogs
     {
         #region Construction and Destruction
 
-        public static bool ShowMessage(Window owner, string sCaption, string sMessage, bool bShowAbortButton)
+        public static bool ShowMessage(Window owner, string sCaption, string sMessage, bool bShowAbortButton = false)
         {
             AudioRecorderMessageBox m = new AudioRecorderMessageBox(owner, bShowAbortButton, false);
 

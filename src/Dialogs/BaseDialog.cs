@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.ComponentModel;
-using Common.Tools;
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
 

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Runtime.InteropServices;
 
-using Common.Classes;
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
 using Ash_Inet;

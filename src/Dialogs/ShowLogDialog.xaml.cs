@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Common.Logging.Interfaces;
 using Common.Logging.Classes;
-using DorbeLix.Interop;
+using Ash_Lang2.Interop;
 
 namespace AudioRecorderFree.Dialogs
 {

@@ -1,8 +1,5 @@
 using System.Windows.Controls;
 using AudioRecorderFree.Controls.Codec;
-using Lang;
-using Peru.Interop;
-using Ash;
 
 namespace AudioRecorderFree.Codecs.FLAC
 {

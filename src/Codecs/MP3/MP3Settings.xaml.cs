@@ -1,8 +1,5 @@
 using AudioRecorderFree.Controls.Codec;
-using Lang;
-using Ash;
 using System.Windows.Controls;
-using Peru.Interop;
 namespace AudioRecorderFree.Codecs.MP3
 {
 	public partial class MP3Settings : CodecSettingsBase

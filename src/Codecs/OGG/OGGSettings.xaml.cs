@@ -1,9 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using AudioRecorderFree.Controls.Codec;
-using Lang;
-using Peru.Interop;
-using Ash;
 
 namespace AudioRecorderFree.Codecs.OGG
 {

@@ -1,7 +1,5 @@
 using System.Windows.Controls;
 using AudioRecorderFree.Controls.Codec;
-using Lang;
-using Ash;
 namespace AudioRecorderFree.Codecs.WAV
 {
 	public partial class WAVSettings : CodecSettingsBase
