@@ -98,8 +98,6 @@ namespace MusicStudio.Interop.Classes
         /// </summary>
         public void Close()
         {
-            if (m_encoder == null)
-                return;
             try
             {
                 try
@@ -177,13 +175,11 @@ namespace MusicStudio.Interop.Classes
 
         /// <summary>
         /// Pulls the source in chunks of 0.1 s into the output and calls Callback after each,
-        /// until the source ends or Callback returns false; then completes the file.
+        /// until the source ends or Callback returns false; then completes the file. TrackConverter
+        /// checks the source and the format (IsOk) before.
         /// </summary>
         public void Encode()
         {
-            if (m_source == null || !m_source.IsOk || m_format == null || !m_format.IsOk)
-                throw new MusicStudioInteropException("Cannot encode: invalid audio source or output format.");
-
             byte[] buffer = new byte[Math.Max(1, m_source.BytesPerSecond / 10)];
             m_format.Open();
             while (true)

@@ -9,7 +9,6 @@ using System.Globalization;
 using System.IO;
 using System.Threading;
 using System.Xml;
-using MusicStudio.Interop.Exceptions;
 
 namespace MusicStudio.Interop.Classes
 {
@@ -70,7 +69,7 @@ namespace MusicStudio.Interop.Classes
             : this(sampleRate, channels, bytesPerSample)
         {
             m_device = device;
-            IsOk = device != null && device.IsOpened;
+            IsOk = device.IsOpened;
             if (IsOk)
             {
                 m_captureThread = new Thread(Capture) { IsBackground = true, Name = "AudioSource capture" };
@@ -81,8 +80,8 @@ namespace MusicStudio.Interop.Classes
         public AudioSource(Peru.Uri file, int sampleRate, int channels, int bytesPerSample, bool openNow)
             : this(sampleRate, channels, bytesPerSample)
         {
-            m_file = (file == null || file.IsEmpty) ? null : Peru.Pathes.UriToNativePath(file);
-            m_duration = m_file == null ? -1 : Ffmpeg.Probe(m_file);
+            m_file = Peru.Pathes.UriToNativePath(file);
+            m_duration = Ffmpeg.Probe(m_file);
             IsOk = m_duration >= 0;
             if (IsOk && openNow)
                 Open();
@@ -92,36 +91,32 @@ namespace MusicStudio.Interop.Classes
             : this(sampleRate, channels, bytesPerSample)
         {
             m_tracks = new List<Span>();
-            try
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(trackXml);
+            foreach (XmlElement track in doc.SelectNodes("/AudioRecorder/Tracks/Track"))
             {
-                XmlDocument doc = new XmlDocument();
-                doc.LoadXml(trackXml);
-                foreach (XmlElement track in doc.SelectNodes("/AudioRecorder/Tracks/Track"))
+                Span span = new Span();
+                span.TrackStart = ParseDouble(track["TrackStart"]);
+                span.SourceStart = ParseDouble(track["SourceStartTime"]);
+                span.SourceEnd = ParseDouble(track["SourceEndTime"]);
+                // A track without Uri is silence.
+                if (track["Uri"] != null)
                 {
-                    Span span = new Span();
-                    span.TrackStart = ParseDouble(track["TrackStart"]);
-                    span.SourceStart = ParseDouble(track["SourceStartTime"]);
-                    span.SourceEnd = ParseDouble(track["SourceEndTime"]);
-                    // A track without Uri is silence.
-                    if (track["Uri"] != null)
-                    {
-                        using (Peru.Uri uri = new Peru.Uri(track["Uri"].InnerText))
-                            span.Path = Peru.Pathes.UriToNativePath(uri);
-                    }
-                    m_tracks.Add(span);
-                    m_duration = Math.Max(m_duration, span.TrackStart + Math.Max(0, span.SourceEnd - span.SourceStart));
+                    using (Peru.Uri uri = new Peru.Uri(track["Uri"].InnerText))
+                        span.Path = Peru.Pathes.UriToNativePath(uri);
                 }
-                IsOk = m_tracks.Count > 0 && m_tracks.TrueForAll(t => t.Path == null || File.Exists(t.Path));
+                m_tracks.Add(span);
+                m_duration = Math.Max(m_duration, span.TrackStart + Math.Max(0, span.SourceEnd - span.SourceStart));
             }
-            catch (Exception ex) when (ex is XmlException || ex is FormatException || ex is ArgumentException)
-            {
-                IsOk = false;
-            }
+            IsOk = m_tracks.Count > 0 && m_tracks.TrueForAll(t => t.Path == null || File.Exists(t.Path));
         }
 
+        /// <summary>
+        /// TrackXmlWriter always writes the three times, with "." decimals.
+        /// </summary>
         private static double ParseDouble(XmlElement element)
         {
-            return element == null ? 0 : double.Parse(element.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture);
+            return double.Parse(element.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture);
         }
 
         public bool IsOk { get; private set; }
@@ -146,10 +141,8 @@ namespace MusicStudio.Interop.Classes
         {
             lock (m_lock)
             {
-                if (m_device != null || m_pcm != null || m_bDisposed)
+                if (m_pcm != null || m_bDisposed)
                     return;
-                if (!IsOk)
-                    throw new MusicStudioInteropException("The audio source is not valid and cannot be opened.");
                 m_pcm = m_file != null ? Ffmpeg.Decode(m_file, 0, -1, m_sampleRate, m_channels, m_bytesPerSample) : Render();
                 m_pos = Math.Min(m_pos, m_pcm.Length);     // a seek before opening
             }
@@ -203,7 +196,7 @@ namespace MusicStudio.Interop.Classes
                 m_pcm = null;
             }
             EndRecording();
-            if (m_captureThread != null && m_captureThread != Thread.CurrentThread)
+            if (m_captureThread != null)
                 m_captureThread.Join();
         }
 

@@ -48,7 +48,7 @@ namespace MusicStudio.Interop.Classes
         internal static double Probe(string path)
         {
             string output, errors;
-            if (!File.Exists(path) || Run("ffprobe", out output, out errors, "-v", "error", "-select_streams", "a",
+            if (Run("ffprobe", out output, out errors, "-v", "error", "-select_streams", "a",
                 "-show_entries", "stream=codec_type:format=duration", "-of", "default=nw=1:nk=1", path) != 0)
                 return -1;
             string[] lines = output.Split(new[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);

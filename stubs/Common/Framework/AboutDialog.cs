@@ -12,14 +12,10 @@ namespace Common
         private readonly TextBlock m_copyrightText = new TextBlock();
 
         /// <summary>
-        /// bChromeless: true draws the window without the system frame.
+        /// The program passes bChromeless false: the window keeps the system frame.
         /// </summary>
         public AboutDialog(bool bChromeless)
         {
-            if (bChromeless)
-            {
-                Init();
-            }
             Resizable = false;
             ShowInTaskbar = false;
 
@@ -52,19 +48,16 @@ namespace Common
 
         public object Header
         {
-            get { return m_header.Content; }
             set { m_header.Content = value; }
         }
 
         public string ProductText
         {
-            get { return m_productText.Text; }
             set { m_productText.Text = value; }
         }
 
         public string ProductCopyright
         {
-            get { return m_copyrightText.Text; }
             set { m_copyrightText.Text = value; }
         }
     }

@@ -26,18 +26,16 @@ namespace Common
 
         private const string CrashLogPrefix = "crash_";
 
-        private readonly Features m_features;
         private string m_logFolderOverridePath;
 
         public event AshStartupEventHandler BeforeStartup;
 
+        /// <summary>
+        /// The program asks for both features, the registry and the log files.
+        /// </summary>
         public AshApplication(Features features)
         {
-            m_features = features;
-            if ((m_features & Features.LogfileManagners) != 0)
-            {
-                AppDomain.CurrentDomain.UnhandledException += writeCrashLog;
-            }
+            AppDomain.CurrentDomain.UnhandledException += writeCrashLog;
         }
 
         /// <summary>
@@ -57,7 +55,7 @@ namespace Common
         }
 
         /// <summary>
-        /// The folder InitializeLogManager moves the log to (null or "" keeps the logger's folder).
+        /// The folder InitializeLogManager moves the log to.
         /// </summary>
         public string LogFolderOverridePath
         {
@@ -74,10 +72,7 @@ namespace Common
 
         public void InitializeLogManager()
         {
-            if ((m_features & Features.LogfileManagners) != 0)
-            {
-                LogfileManager.Instance.LogFolder = m_logFolderOverridePath;
-            }
+            LogfileManager.Instance.LogFolder = m_logFolderOverridePath;
         }
 
         public bool HasCrashLogs()

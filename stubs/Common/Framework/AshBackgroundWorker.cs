@@ -6,11 +6,6 @@ namespace Common
 {
     public class AshBackgroundWorker : BackgroundWorker
     {
-        public AshBackgroundWorker()
-            : base()
-        {
-        }
-
         public object UserData { get; set; }
     }
 }

@@ -21,7 +21,7 @@ namespace Ash_Inet
 
         public enum AinetMenuID { MARKETPLACE, MOREDOWNLOADS, UPDATE_MODULE }
 
-        public enum AinetResult { RESULT_OK, RESULT_ERROR, RESULT_OK_SHUTDOWN_REQUIRED, RESULT_SILENT_ERROR_RESTART }
+        public enum AinetResult { RESULT_OK, RESULT_OK_SHUTDOWN_REQUIRED, RESULT_SILENT_ERROR_RESTART }
 
         public static void ainet_ProblemReportClearFiles()
         {

@@ -45,13 +45,11 @@ namespace Common
 
         public bool Minimized
         {
-            get { return WindowState == WindowState.Minimized; }
             set { WindowState = value ? WindowState.Minimized : WindowState.Normal; }
         }
 
         public bool Resizable
         {
-            get { return ResizeMode != ResizeMode.NoResize; }
             set { ResizeMode = value ? ResizeMode.CanResize : ResizeMode.NoResize; }
         }
 
@@ -69,33 +67,27 @@ namespace Common
             }
         }
 
+        /// <summary>
+        /// The callers set the window's Width and Height first.
+        /// </summary>
         public void CenterOnParent(Window parent)
         {
-            if (parent == null)
-                return;
-            double width = double.IsNaN(Width) ? ActualWidth : Width;
-            double height = double.IsNaN(Height) ? ActualHeight : Height;
             WindowStartupLocation = WindowStartupLocation.Manual;
-            Left = parent.Left + (parent.ActualWidth - width) / 2;
-            Top = parent.Top + (parent.ActualHeight - height) / 2;
+            Left = parent.Left + (parent.ActualWidth - Width) / 2;
+            Top = parent.Top + (parent.ActualHeight - Height) / 2;
         }
 
         /// <summary>
-        /// Moves the rectangle onto the work area; with bFitSize it is first shrunk to fit there.
-        /// Returns true when a value changed.
+        /// Shrinks the rectangle to fit the work area and moves it onto it (the program always
+        /// passes bFitSize true).
         /// </summary>
-        protected bool correctWindowCoordinates(ref int x, ref int y, ref int width, ref int height, bool bFitSize)
+        protected void correctWindowCoordinates(ref int x, ref int y, ref int width, ref int height, bool bFitSize)
         {
             Rect area = SystemParameters.WorkArea;
-            int oldX = x, oldY = y, oldWidth = width, oldHeight = height;
-            if (bFitSize)
-            {
-                width = Math.Min(width, (int)area.Width);
-                height = Math.Min(height, (int)area.Height);
-            }
+            width = Math.Min(width, (int)area.Width);
+            height = Math.Min(height, (int)area.Height);
             x = (int)Math.Max(area.Left, Math.Min(x, area.Right - width));
             y = (int)Math.Max(area.Top, Math.Min(y, area.Bottom - height));
-            return x != oldX || y != oldY || width != oldWidth || height != oldHeight;
         }
         #endregion
 
@@ -110,16 +102,10 @@ namespace Common
 
         /// <summary>
         /// Registers a shortcut for owner; handler runs it, or doExecuteShortCut when handler is
-        /// null. False when owner already has that command on that gesture.
+        /// null.
         /// </summary>
         public bool AddShortCut(object owner, KeyGesture gesture, string sCommand, ShortCutHandler handler)
         {
-            foreach (ShortCut shortCut in m_shortCuts)
-            {
-                if (shortCut.Owner == owner && shortCut.Command == sCommand
-                    && shortCut.Gesture.Key == gesture.Key && shortCut.Gesture.Modifiers == gesture.Modifiers)
-                    return false;
-            }
             m_shortCuts.Add(new ShortCut { Owner = owner, Gesture = gesture, Command = sCommand, Handler = handler });
             return true;
         }

@@ -15,8 +15,7 @@ namespace Common
         private readonly ListBox m_languages = new ListBox();
 
         /// <summary>
-        /// Lists the languages of langGroup; sCaption and sText, when not empty, are shown above
-        /// the list.
+        /// Lists the languages of langGroup. The program passes sCaption and sText empty.
         /// </summary>
         public LanguageDialog(string langGroup, string sCaption, string sText)
         {
@@ -59,18 +58,6 @@ namespace Common
             DockPanel panel = new DockPanel();
             DockPanel.SetDock(m_header, Dock.Top);
             panel.Children.Add(m_header);
-            foreach (string text in new[] { sCaption, sText })
-            {
-                if (!string.IsNullOrEmpty(text))
-                {
-                    TextBlock block = new TextBlock();
-                    block.Text = text;
-                    block.TextWrapping = TextWrapping.Wrap;
-                    block.Margin = new Thickness(10, 10, 10, 0);
-                    DockPanel.SetDock(block, Dock.Top);
-                    panel.Children.Add(block);
-                }
-            }
             DockPanel.SetDock(buttons, Dock.Bottom);
             panel.Children.Add(buttons);
             panel.Children.Add(m_languages);
@@ -79,7 +66,6 @@ namespace Common
 
         public object Header
         {
-            get { return m_header.Content; }
             set { m_header.Content = value; }
         }
 

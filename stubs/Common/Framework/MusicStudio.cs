@@ -1,6 +1,6 @@
 // Stand-in for the proprietary audio engine's start-up, language and help calls
-// (MusicStudio.Interop.MusicStudio): the engine stand-in needs no native set-up, so these keep
-// what they are given and log it; help is not shipped, so ShowHelp logs the topic.
+// (MusicStudio.Interop.MusicStudio): the engine stand-in needs no native set-up and has no native
+// logger, so these log what they are given; help is not shipped, so ShowHelp logs the topic.
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
 
@@ -9,8 +9,6 @@ namespace MusicStudio.Interop
     public static class MusicStudio
     {
         private static readonly ILog log = LogfileManager.Instance.GetCurrentClassLogger();
-
-        private static global::System.IntPtr s_proxyLogManager = global::System.IntPtr.Zero;
 
         /// <summary>
         /// 0 = the engine may start.
@@ -39,17 +37,15 @@ namespace MusicStudio.Interop
             return true;
         }
 
+        /// <summary>
+        /// The engine stand-in logs through LogfileManager itself, so it forwards nothing.
+        /// </summary>
         public static void AddProxyLogManager(global::System.IntPtr logManager)
         {
-            s_proxyLogManager = logManager;
         }
 
         public static void RemoveProxyLogManager(global::System.IntPtr logManager)
         {
-            if (s_proxyLogManager == logManager)
-            {
-                s_proxyLogManager = global::System.IntPtr.Zero;
-            }
         }
 
         public static void SetLanguageID(LangID2.Interop.LanguageID languageID)
@@ -69,7 +65,6 @@ namespace MusicStudio.Interop
 
         public static void DeInitAll()
         {
-            s_proxyLogManager = global::System.IntPtr.Zero;
             log.Info("engine shut down");
         }
     }

@@ -22,11 +22,6 @@ namespace Playlist.Interop
 
     public class PlaylistType : IDisposable
     {
-        internal PlaylistType(string[] extensions)
-        {
-            Extensions = extensions;
-        }
-
         public string[] Extensions { get; private set; }
 
         public void Dispose()

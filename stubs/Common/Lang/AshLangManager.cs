@@ -1,8 +1,8 @@
 // Stand-in for the proprietary language library's AshLangManager: knows the folders and groups
 // that language files come from and the current language, and loads the texts of that language.
 // A language file is "<folder>/<group>.<language id>.txt" (e.g. "AudioRecorderCS.de-de.txt") of
-// "key=text" lines; lines starting with "#" are comments. Only files that exist are read, so
-// without language files every text is English.
+// "key=text" lines. Only files that exist are read, so without language files every text is
+// English.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -51,7 +51,7 @@ namespace Ash_Lang2
             {
                 lock (s_lock)
                 {
-                    if (value == null || value.FullID == s_current.FullID)
+                    if (value.FullID == s_current.FullID)
                     {
                         return;
                     }
@@ -108,21 +108,14 @@ namespace Ash_Lang2
         }
 
         /// <summary>
-        /// Reads "<group>.<id>.txt" of each registered folder, or "<group>.<language>.txt" (e.g.
-        /// "de" for "de-at") where the first is missing. Later files win for the same key.
+        /// Reads "<group>.<id>.txt" of each registered folder. Later files win for the same key.
         /// </summary>
         private static Dictionary<string, string> loadTexts(LanguageID language)
         {
             Dictionary<string, string> texts = new Dictionary<string, string>();
-            string fullId = language.FullID;
-            int dash = fullId.IndexOf('-');
             foreach (KeyValuePair<string, string> source in s_sources)
             {
-                string file = Path.Combine(source.Key, source.Value + "." + fullId + ".txt");
-                if (!File.Exists(file) && dash > 0)
-                {
-                    file = Path.Combine(source.Key, source.Value + "." + fullId.Substring(0, dash) + ".txt");
-                }
+                string file = Path.Combine(source.Key, source.Value + "." + language.FullID + ".txt");
                 if (!File.Exists(file))
                 {
                     continue;
@@ -130,7 +123,7 @@ namespace Ash_Lang2
                 foreach (string line in File.ReadAllLines(file))
                 {
                     int equals = line.IndexOf('=');
-                    if (line.StartsWith("#") || equals <= 0)
+                    if (equals <= 0)
                     {
                         continue;
                     }

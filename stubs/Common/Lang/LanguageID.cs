@@ -10,19 +10,15 @@ namespace LangID2.Interop
 
         public LanguageID(string fullId)
         {
-            m_fullId = (fullId == null ? "" : fullId.Trim().ToLowerInvariant());
+            m_fullId = fullId.ToLowerInvariant();
         }
 
         /// <summary>
-        /// The language of the user interface culture; "en-us" for the invariant culture.
+        /// The language of the user interface culture ("" for the invariant culture).
         /// </summary>
         public static LanguageID SystemLanguageID
         {
-            get
-            {
-                string name = CultureInfo.CurrentUICulture.Name;
-                return new LanguageID(name.Length > 0 ? name : "en-us");
-            }
+            get { return new LanguageID(CultureInfo.CurrentUICulture.Name); }
         }
 
         public string FullID

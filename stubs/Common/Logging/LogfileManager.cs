@@ -20,12 +20,7 @@ namespace Common.Logging.Classes
         private LogfileManager()
         {
             m_fileName = "AudioRecorderFree_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + "_" + Environment.ProcessId + ".log";
-            string appData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-            if (appData.Length == 0)
-            {
-                appData = Path.GetTempPath();
-            }
-            m_logFolder = Path.Combine(appData, "AudioRecorderFree", "Logs");
+            m_logFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "AudioRecorderFree", "Logs");
         }
 
         public static LogfileManager Instance
@@ -35,7 +30,7 @@ namespace Common.Logging.Classes
 
         /// <summary>
         /// The folder of the log files. Setting it moves the rest of the log of this run to a file
-        /// of the same name in the new folder; null or "" keeps the folder.
+        /// of the same name in the new folder.
         /// </summary>
         public string LogFolder
         {
@@ -48,10 +43,6 @@ namespace Common.Logging.Classes
             }
             set
             {
-                if (string.IsNullOrEmpty(value))
-                {
-                    return;
-                }
                 lock (m_lock)
                 {
                     m_logFolder = value;
@@ -80,8 +71,7 @@ namespace Common.Logging.Classes
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ILog GetCurrentClassLogger()
         {
-            Type caller = new StackFrame(1, false).GetMethod()?.DeclaringType;
-            return new ClassLogger(this, caller != null ? caller.FullName : "");
+            return new ClassLogger(this, new StackFrame(1, false).GetMethod().DeclaringType.FullName);
         }
 
         private void write(string level, string className, string message)
@@ -129,7 +119,7 @@ namespace Common.Logging.Classes
 
             public void Exception(Exception exception)
             {
-                m_manager.write("ERROR", m_className, exception == null ? "" : exception.ToString());
+                m_manager.write("ERROR", m_className, exception.ToString());
             }
         }
     }

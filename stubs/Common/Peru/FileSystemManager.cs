@@ -30,19 +30,12 @@ namespace Peru
         }
 
         /// <summary>
-        /// The creation time in microseconds since 1970-01-01 UTC; below 0 when it is unknown.
+        /// The creation time in microseconds since 1970-01-01 UTC; below 0 when it is unknown
+        /// (a file deleted meanwhile gives 1601).
         /// </summary>
         public long GetCreatedTimeMicros()
         {
-            try
-            {
-                long micros = (File.GetCreationTimeUtc(m_path) - DateTime.UnixEpoch).Ticks / 10;
-                return micros >= 0 ? micros : -1;
-            }
-            catch (Exception)
-            {
-                return -1;
-            }
+            return (File.GetCreationTimeUtc(m_path) - DateTime.UnixEpoch).Ticks / 10;
         }
 
         /// <summary>

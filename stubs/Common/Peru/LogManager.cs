@@ -7,7 +7,6 @@ namespace Peru
 {
     public class LogManager : IDisposable
     {
-        private static readonly object s_lock = new object();
         private static LogManager s_instance;
 
         private GCHandle m_handle;
@@ -21,14 +20,11 @@ namespace Peru
         {
             get
             {
-                lock (s_lock)
+                if (s_instance == null)
                 {
-                    if (s_instance == null)
-                    {
-                        s_instance = new LogManager();
-                    }
-                    return s_instance;
+                    s_instance = new LogManager();
                 }
+                return s_instance;
             }
         }
 
@@ -41,21 +37,11 @@ namespace Peru
         }
 
         /// <summary>
-        /// Frees the handle; the next use of Instance makes a new manager.
+        /// Frees the handle (the application does this once, on exit).
         /// </summary>
         public void Dispose()
         {
-            lock (s_lock)
-            {
-                if (m_handle.IsAllocated)
-                {
-                    m_handle.Free();
-                }
-                if (s_instance == this)
-                {
-                    s_instance = null;
-                }
-            }
+            m_handle.Free();
         }
     }
 }

@@ -26,24 +26,15 @@ namespace Peru
         /// </summary>
         public static Uri NativePathToUri(string nativePath)
         {
-            if (nativePath == null)
-            {
-                return null;
-            }
             return Uri.FromNativePath(nativePath);
         }
 
         /// <summary>
         /// The path in the form of the running system: "/home/u/a.mp3" on Linux, "C:\Music\a.mp3"
         /// on Windows; a folder keeps its trailing separator, a relative Uri stays relative.
-        /// Throws for a Uri that is not a file path.
         /// </summary>
         public static string UriToNativePath(Uri uri)
         {
-            if (!uri.IsRelative && uri.Scheme != "file")
-            {
-                throw new global::System.ArgumentException("Not a file URI: " + uri);
-            }
             string path = uri.Path;
             char separator = Path.DirectorySeparatorChar;
             if (uri.Host.Length > 0)

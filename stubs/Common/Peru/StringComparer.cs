@@ -28,10 +28,6 @@ namespace Peru
         /// </summary>
         public int CompareStrings(string s1, string s2)
         {
-            if (s1 == null || s2 == null)
-            {
-                return (s1 == null ? 0 : 1) - (s2 == null ? 0 : 1);
-            }
             int i = 0;
             int j = 0;
             while (true)

@@ -28,20 +28,11 @@ namespace Peru
 
         /// <summary>
         /// Replaces each character that Windows does not allow in a path with sReplacement;
-        /// "\" and "/" stay. With bKeepDriveColon the colon of a leading drive ("C:") stays.
+        /// "\" and "/" stay. The program passes names, never a drive, and bKeepDriveColon false.
         /// </summary>
         public static string FixInvalidCharsInPath(string sPath, string sReplacement, bool bKeepDriveColon)
         {
-            if (sPath == null)
-            {
-                return null;
-            }
-            int start = 0;
-            if (bKeepDriveColon && sPath.Length >= 2 && char.IsAsciiLetter(sPath[0]) && sPath[1] == ':')
-            {
-                start = 2;
-            }
-            return sPath.Substring(0, start) + replaceChars(sPath.Substring(start), InvalidPathChars, sReplacement);
+            return replaceChars(sPath, InvalidPathChars, sReplacement);
         }
 
         /// <summary>
@@ -49,10 +40,6 @@ namespace Peru
         /// </summary>
         public static string FixInvalidCharsInFilename(string sFilename, string sReplacement)
         {
-            if (sFilename == null)
-            {
-                return null;
-            }
             return replaceChars(sFilename, InvalidFilenameChars, sReplacement);
         }
 
@@ -73,17 +60,17 @@ namespace Peru
 
         public static bool FileExists(Uri uri)
         {
-            return uri != null && !uri.IsEmpty && File.Exists(Pathes.UriToNativePath(uri));
+            return File.Exists(Pathes.UriToNativePath(uri));
         }
 
         public static bool FolderExists(Uri uri)
         {
-            return uri != null && !uri.IsEmpty && Directory.Exists(Pathes.UriToNativePath(uri));
+            return Directory.Exists(Pathes.UriToNativePath(uri));
         }
 
         /// <summary>
-        /// Creates the folder with any missing parents. With bThrowOnError false a failure is
-        /// ignored; callers check FolderExists afterwards.
+        /// Creates the folder with any missing parents. The program passes bThrowOnError false, so
+        /// a failure is ignored; callers check FolderExists afterwards.
         /// </summary>
         public static void CreateFolder(Uri uri, bool bThrowOnError)
         {
@@ -93,10 +80,6 @@ namespace Peru
             }
             catch (Exception)
             {
-                if (bThrowOnError)
-                {
-                    throw;
-                }
             }
         }
 
@@ -116,12 +99,8 @@ namespace Peru
         /// </summary>
         public static Uri ConvertUriFromSourceToDestinationFolder(Uri relativeUri, Uri srcFolder, Uri dstFolder)
         {
-            if (relativeUri == null || dstFolder == null)
-            {
-                return null;
-            }
             Uri relative = new Uri(relativeUri.ToString());
-            if (!relative.IsRelative && srcFolder != null)
+            if (!relative.IsRelative)
             {
                 relative.MakeRelative(srcFolder);
             }

@@ -19,19 +19,14 @@ namespace Peru
         private string m_fragment;      // unescaped, null when there is none
 
         /// <summary>
-        /// A string that starts with a scheme of two or more letters ("file:", "http:") is read as
-        /// a URI and unescaped; anything else is read as a native path (see Pathes.NativePathToUri).
+        /// A string that starts with "file:" is read as a URI and unescaped; anything else is read
+        /// as a native path (see Pathes.NativePathToUri).
         /// </summary>
         public Uri(string uriOrPath)
         {
-            if (string.IsNullOrEmpty(uriOrPath))
+            if (uriOrPath.StartsWith(FileScheme + ":", StringComparison.OrdinalIgnoreCase))
             {
-                return;
-            }
-            int colon = uriOrPath.IndexOf(':');
-            if (colon > 1 && isScheme(uriOrPath.Substring(0, colon)))
-            {
-                parseUri(uriOrPath, colon);
+                parseUri(uriOrPath.Substring(FileScheme.Length + 1));
             }
             else
             {
@@ -46,10 +41,7 @@ namespace Peru
         internal static Uri FromNativePath(string nativePath)
         {
             Uri uri = new Uri();
-            if (!string.IsNullOrEmpty(nativePath))
-            {
-                uri.parseNativePath(nativePath);
-            }
+            uri.parseNativePath(nativePath);
             return uri;
         }
 
@@ -167,8 +159,7 @@ namespace Peru
         /// </summary>
         public void MakeRelative(Uri baseFolder)
         {
-            if (baseFolder == null || IsRelative || baseFolder.IsRelative
-                || m_scheme != baseFolder.m_scheme || !sameText(m_host, baseFolder.m_host))
+            if (baseFolder == null || IsRelative || baseFolder.IsRelative || !sameText(m_host, baseFolder.m_host))
             {
                 return;
             }
@@ -226,8 +217,7 @@ namespace Peru
             {
                 return m_path;
             }
-            string authority = (m_scheme == FileScheme || m_host.Length > 0) ? "//" + m_host : "";
-            return m_scheme + ":" + authority + escape(m_path) + EscapedFragment;
+            return FileScheme + "://" + m_host + escape(m_path) + EscapedFragment;
         }
 
         public override bool Equals(object obj)
@@ -250,10 +240,12 @@ namespace Peru
         {
         }
 
-        private void parseUri(string s, int colon)
+        /// <summary>
+        /// rest is what follows "file:", e.g. "///home/u/a.mp3" or "//server/share/a.mp3".
+        /// </summary>
+        private void parseUri(string rest)
         {
-            m_scheme = s.Substring(0, colon).ToLowerInvariant();
-            string rest = s.Substring(colon + 1);
+            m_scheme = FileScheme;
             int hash = rest.IndexOf('#');
             if (hash >= 0)
             {
@@ -268,10 +260,6 @@ namespace Peru
                     slash = rest.Length;
                 }
                 m_host = rest.Substring(2, slash - 2);
-                if (m_host.Equals("localhost", StringComparison.OrdinalIgnoreCase))
-                {
-                    m_host = "";
-                }
                 rest = rest.Substring(slash);
             }
             m_path = normalize(global::System.Uri.UnescapeDataString(rest));
@@ -351,22 +339,6 @@ namespace Peru
                 }
             }
             return sb.ToString();
-        }
-
-        private static bool isScheme(string s)
-        {
-            if (!char.IsAsciiLetter(s[0]))
-            {
-                return false;
-            }
-            foreach (char c in s)
-            {
-                if (!char.IsAsciiLetterOrDigit(c) && c != '+' && c != '-' && c != '.')
-                {
-                    return false;
-                }
-            }
-            return true;
         }
 
         private static bool isDrive(string segment)
