@@ -106,6 +106,40 @@ namespace AudioRecorderFree.Tests
             }
         }
 
+        [Fact]
+        public void ConversionRejectsAMissingTargetOrSource()
+        {
+            ICodec codec = NewCodec("WAV");
+            using (AudioSource missing = new AudioSource(Target("Missing.wav"), 44100, 2, 2, false))
+            {
+                Assert.Throws<ArgumentException>(() => new TrackConverter(missing, codec, null, false).Execute());
+                Assert.Throws<ArgumentException>(() => new TrackConverter(missing, codec, new Peru.Uri(dir + "/"), false).Execute());
+                Exception ex = Assert.Throws<Exception>(() => new TrackConverter(missing, codec, Target("Out.wav"), false).Execute());
+                Assert.Equal("Could not create AudioSource.", ex.Message);
+            }
+            Assert.False(File.Exists(Path.Combine(dir, "Out.wav")));
+        }
+
+        [Fact]
+        public void FailedEncodingKeepsTheExistingTarget()
+        {
+            Peru.Uri recording = Target("Take.wav");
+            Record(NewCodec("WAV"), recording, 0.5);
+            string existing = Path.Combine(dir, "Take.opus");
+            File.WriteAllText(existing, "earlier take");
+
+            // 510 kbit/s is on OPUSCodec's list, but the encoder refuses it for one channel
+            ICodec opus = NewCodec("OPUS");
+            opus.Channels = 1;
+            opus.KBitRateNominal = 510;
+            using (AudioSource source = Utils.CreateAudioSourceFromMusicTrack(recording, 0, 0, 1.0, opus.SampleRate, opus.Channels, opus.BytesPerSample, true))
+            {
+                Assert.Throws<MusicStudio.Interop.Exceptions.MusicStudioInteropException>(() => new TrackConverter(source, opus, Target("Take.opus"), false).Execute());
+            }
+            Assert.Equal("earlier take", File.ReadAllText(existing));
+            Assert.False(File.Exists(existing + Constants.AudioRecorderTempExtension));
+        }
+
         private class CutWriter : WriteTrackListToFile
         {
             protected override bool AudioConvert_CallbackFunc(double progress, int streamIndex)
