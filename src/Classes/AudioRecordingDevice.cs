@@ -916,8 +916,10 @@ namespace AudioRecorderFree.Classes
         {
             log.Info("AudioRecordingDevice: Recording worker completed");
 
-            if (m_recordingThread != null)
-                m_recordingThread.Dispose();
+            // A worker started since then (a record test after the CanRecord probe) is kept.
+            if (m_recordingThread != sender)
+                return;
+            m_recordingThread.Dispose();
 
             m_recordingThread = null;
         }

@@ -243,8 +243,8 @@ namespace AudioRecorderFree.Controls
 
         public void SetNewTextWidth()
         {
-            // Keeps the box 80 narrower than the top panel; for example, 600 gives 520.
-            this.TitleTextBox.MaxWidth = AppInfo.MainWindow.MainTopPanel.ActualWidth - 80;
+            // Keeps the box 80 narrower than the top panel, never below 0; for example, 600 gives 520.
+            this.TitleTextBox.MaxWidth = Math.Max(0, AppInfo.MainWindow.MainTopPanel.ActualWidth - 80);
         }
 
         private void EnterKeyExecuted(object sender, ExecutedRoutedEventArgs e)

@@ -109,9 +109,12 @@ namespace Ash_Inet
             log.Info("product language: " + fullId);
         }
 
+        /// <summary>
+        /// A fresh installation has its update channels on.
+        /// </summary>
         public static bool ChannelsGetEnabled(string channel)
         {
-            return false;
+            return true;
         }
 
         public static void OpenWebTargetInBrowser2(string target, string query)
