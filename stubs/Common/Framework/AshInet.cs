@@ -1,6 +1,6 @@
 // Stand-in for the proprietary online services library (Ash_Inet: update checks, in-app messages,
-// service menus, problem reports). No network is used: there are no messages and no enabled
-// channels, the checks pass, and menu actions, web targets and problem reports are only logged.
+// service menus, problem reports). No network is used: there are no messages, the update channels
+// are on, the checks pass, and menu actions, web targets and problem reports are only logged.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
