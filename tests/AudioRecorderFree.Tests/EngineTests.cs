@@ -169,6 +169,12 @@ namespace AudioRecorderFree.Tests
             new CutWriter().Write(cut, codec, target);
 
             Assert.InRange(DurationOf(target), 0.49, 0.51);
+
+            // a failed encode reaches the caller (the encoder refuses 510 kbit/s for one channel)
+            ICodec opus = NewCodec("OPUS");
+            opus.Channels = 1;
+            opus.KBitRateNominal = 510;
+            Assert.Throws<MusicStudio.Interop.Exceptions.MusicStudioInteropException>(() => new CutWriter().Write(cut, opus, Target("Take - Copy.opus")));
         }
 
         [Fact]

@@ -22,7 +22,7 @@ namespace AudioRecorderFree.Classes.Converters
 
             TimeSpan ts = TimeSpan.FromSeconds(dValue);
             string sResult = parameter as string;
-            if (sResult == null || sResult.Length < 0)
+            if (sResult == null || sResult.Length < 1)
             {
                 // hh is the hour within the day, so with this format 90000 seconds shows
                 // "01:00:00".
@@ -59,7 +59,7 @@ namespace AudioRecorderFree.Classes.Converters
 
             if (bAddMilliSeconds)
             {
-                sResult = sResult + "." + ts.Milliseconds.ToString();
+                sResult = sResult + "." + ts.Milliseconds.ToString("000");
             }
 
             return sResult;

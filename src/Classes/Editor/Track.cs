@@ -140,6 +140,7 @@ namespace AudioRecorderFree.Classes.Editor
             if (pNewTrack.Duration <= 0)
             {
                 log.Info("Track.CutAt: Cut empty track (split time: " + fAtTimeStamp + " ): " + this.ToString());
+                pNewTrack.Dispose();
                 return null;
             }
             return pNewTrack;

@@ -16,12 +16,13 @@ namespace AudioRecorderFree.Classes.Editor
         private static readonly Common.Logging.Interfaces.ILog log = Common.Logging.Classes.LogfileManager.Instance.GetCurrentClassLogger();
 
         /// <summary>
-        /// "f" gives two decimals in the current culture, then the separator becomes ".". So 12.345
-        /// is written as "12.35" even where the culture uses a comma.
+        /// "R" gives every digit the value needs to read back the same, in the current culture,
+        /// then the separator becomes ".". So 12.345 is written as "12.345" even where the culture
+        /// uses a comma.
         /// </summary>
         private static string doubleToXmlString(double fValue)
         {
-            return string.Format("{0:f}", fValue).Replace(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator, ".");
+            return string.Format("{0:R}", fValue).Replace(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator, ".");
         }
 
         /// <summary>

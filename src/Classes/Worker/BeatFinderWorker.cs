@@ -141,7 +141,7 @@ namespace AudioRecorderFree.Classes.Worker
                 {
                     lock (aTracks)
                     {
-                        if (aTracks[0] == pTrack) // check if track was deleted while sample reading
+                        if (aTracks.Count > 0 && aTracks[0] == pTrack) // check if track was deleted while sample reading
                         {
                             aTracks.RemoveAt(0);
                             pTrack.BeatsPerMinute = beatsPerMinute;

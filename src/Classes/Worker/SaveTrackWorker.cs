@@ -34,8 +34,8 @@ namespace AudioRecorderFree.Classes.Worker
 
         public void Execute(MusicTrack pMusicTrack, bool bIsCopy, double cutStartTime, double cutEndTime)
         {
-            // Exceptions never leave this method. Callers learn the outcome only through TragetUri
-            // and Aborted.
+            // Exceptions never leave this method. Callers learn the outcome only through TragetUri,
+            // which is null after a failure or an abort, Aborted and LastError.
             try
             {
                 MusicTrack pTrack = pMusicTrack;
@@ -86,8 +86,9 @@ namespace AudioRecorderFree.Classes.Worker
                     }
                     else
                     {
-                        // Overwrites the source file itself, encoded with the selected codec.
-                        m_pTargetURI = pTrack.SourceURI;
+                        // Overwrites the source file itself, encoded with the selected codec. The
+                        // worker owns a copy of the track's URI, as it owns a generated one.
+                        m_pTargetURI = Utils.ClonePeruUri(pTrack.SourceURI);
                     }
 
                     pEncoder = pInfo.Codec;
@@ -135,6 +136,12 @@ namespace AudioRecorderFree.Classes.Worker
             catch (Exception ex)
             {
                 log.Exception(ex);
+                LastError = ex;
+                if (m_pTargetURI != null)
+                {
+                    m_pTargetURI.Dispose();
+                }
+                m_pTargetURI = null;
             }
             finally
             {

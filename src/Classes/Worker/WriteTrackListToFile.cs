@@ -91,7 +91,7 @@ namespace AudioRecorderFree.Classes.Worker
             catch (MusicStudio.Interop.Exceptions.MusicStudioInteropException ex)
             {
                 log.Exception(ex);
-                return;
+                throw;
             }
             finally
             {
