@@ -81,15 +81,18 @@ namespace AudioRecorderFree.Controls {
 
         /// <summary>
         /// Runs on the finalizer thread. It disposes whichever player AppInfo currently holds and
-        /// clears the shared reference.
+        /// clears the shared reference, under the player lock that the UI thread also takes.
         /// </summary>
         ~EditorPlayer()
         {
             this.EditorControl.StopPlayer -= EditorControl_StopPlayer;
-            if (AppInfo.Player != null)
-                AppInfo.Player.Dispose();
+            lock (AppInfo.PlayerLock)
+            {
+                if (AppInfo.Player != null)
+                    AppInfo.Player.Dispose();
 
-            AppInfo.Player = null;
+                AppInfo.Player = null;
+            }
         }
 
         /// <summary>
@@ -318,11 +321,13 @@ namespace AudioRecorderFree.Controls {
             {
                 Dispatcher.BeginInvoke(new Action(() =>
                     {
-                        DisposePlayerNoLock();
+                        // True when the player was still there, i.e. the track played to its
+                        // end rather than being stopped and released already.
+                        bool bDoReleased = DisposePlayerNoLock();
 
                         PlayPauseButton.IsChecked = false;
 
-                        bool bDoReleased = this.ReleasePlayer();
+                        bDoReleased = this.ReleasePlayer() || bDoReleased;
 
                         if (this.PlayerProperties.HasTrack == true && bDoReleased == true)
                         {

@@ -59,6 +59,7 @@ namespace AudioRecorderFree.Controls
                     prc.StartInfo.FileName = windir + @"\explorer.exe";
                     prc.StartInfo.Arguments = "\"" + path + "\"";
                     prc.Start();
+                    prc.Dispose();
 
                     // The normal look is restored, as on MouseLeave.
                     MediaLabel.Foreground = System.Windows.Media.Brushes.White;

@@ -44,13 +44,17 @@ namespace AudioRecorderFree.Controls
 
         /// <summary>
         /// AppInfo.Player is shared static state, so finalizing this control disposes and clears
-        /// whichever player is current at that time.
+        /// whichever player is current at that time, under the player lock that the UI thread
+        /// also takes.
         /// </summary>
         ~Player()
         {
-            if (AppInfo.Player != null)
-                AppInfo.Player.Dispose();
-            AppInfo.Player = null;
+            lock (AppInfo.PlayerLock)
+            {
+                if (AppInfo.Player != null)
+                    AppInfo.Player.Dispose();
+                AppInfo.Player = null;
+            }
         }
 
 
@@ -292,10 +296,12 @@ namespace AudioRecorderFree.Controls
             {
                 this.Dispatcher.BeginInvoke((Action)(() =>
                 {
-                    this.DisposePlayerNoLock();
+                    // True when the player was still there, i.e. the track played to its end
+                    // rather than being stopped and released already.
+                    bool bPlayerReleased = this.DisposePlayerNoLock();
 
                     this.PlayPauseButton.IsChecked = false;
-                    bool bPlayerReleased = this.ReleasePlayer();
+                    bPlayerReleased = this.ReleasePlayer() || bPlayerReleased;
 
                     // at the end of a track and we are browsing the project tracks
                     // let us start play the next track, the play button is already 'play':

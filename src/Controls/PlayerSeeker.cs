@@ -199,8 +199,9 @@ namespace AudioRecorderFree.Controls
 
             if (!m_bIsDragging)
             {
-                // A held left button inside the control means a track click. Recording oldValue
-                // and returning leaves publishing to OnThumbDragCompleted.
+                // A held left button inside the control means a track click, unless the change
+                // came from SeekerPosition (a position update during playback). Recording
+                // oldValue and returning leaves publishing to OnThumbDragCompleted.
                 bool bLeftMouseDown = System.Windows.Input.Mouse.LeftButton == System.Windows.Input.MouseButtonState.Pressed;
                 bool bIngoreLeftButton = true;
                 Point posMouseOver;
@@ -214,7 +215,7 @@ namespace AudioRecorderFree.Controls
                     bIngoreLeftButton = posMouseOver.X <= 0 || posMouseOver.Y <= 0 ||
                         posMouseOver.X > this.ActualWidth || posMouseOver.Y > this.ActualHeight;
 
-                    if (m_bIsDragging == false && bLeftMouseDown && !bIngoreLeftButton)
+                    if (m_bIsDragging == false && bLeftMouseDown && !bIngoreLeftButton && !m_bSeekerPositionIsChanging)
                     {
                         m_bIsDragging = true;
                         m_fDragStartedValue = oldValue;

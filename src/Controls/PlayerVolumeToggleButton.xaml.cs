@@ -199,7 +199,10 @@ namespace AudioRecorderFree.Controls
             // Starts a timer to delay the closing of the popup...
 
             if (m_hideVolumePopupTimer != null)
+            {
                 m_hideVolumePopupTimer.Stop();
+                m_hideVolumePopupTimer.Dispose();
+            }
 
             m_hideVolumePopupTimer = new System.Timers.Timer(HIDE_TIMER_DELAY);
             // Elapsed is raised on a thread-pool thread, so this handler must not touch WPF
@@ -224,10 +227,9 @@ namespace AudioRecorderFree.Controls
         void m_hideVolumePopupTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             // AutoReset defaults to true, so stopping here is what makes the timer fire only once.
-            if (m_hideVolumePopupTimer != null)
-                m_hideVolumePopupTimer.Stop();
-
-            m_hideVolumePopupTimer = null;
+            // The field is cleared only while it still holds this timer, not a newer one.
+            ((System.Timers.Timer)sender).Stop();
+            System.Threading.Interlocked.CompareExchange(ref m_hideVolumePopupTimer, null, (System.Timers.Timer)sender);
         }
 
         private void MuteToggleButton_MouseEnter(object sender, MouseEventArgs e)
@@ -239,7 +241,7 @@ namespace AudioRecorderFree.Controls
 
         private void MuteToggleButton_MouseLeave(object sender, MouseEventArgs e)
         {
-            if (isMouseOverMuteButtonOrVolumePopup(e.GetPosition(null)))
+            if (isMouseOverMuteButtonOrVolumePopup(PointToScreen(e.GetPosition(this))))
                 return; // We are still or nevertheless over the mute button or within the popup
 
             triggerTimerToHideVolumePopup();
@@ -252,7 +254,7 @@ namespace AudioRecorderFree.Controls
 
         private void VolumePopup_MouseLeave(object sender, MouseEventArgs e)
         {
-            if (isMouseOverMuteButtonOrVolumePopup(e.GetPosition(null)))
+            if (isMouseOverMuteButtonOrVolumePopup(PointToScreen(e.GetPosition(this))))
                 return; // We are still or nevertheless over the mute button or within the popup
 
             triggerTimerToHideVolumePopup();

@@ -35,6 +35,8 @@ namespace AudioRecorderFree.Controls.Codec
                         m_codecChangedHandler = new PropertyChangedEventHandler(CodecSettings_PropertyChanged);
                         (m_codec as INotifyPropertyChanged).PropertyChanged += m_codecChangedHandler;
                     }
+                    // Changes made while hidden were not seen, so the buttons follow the codec now.
+                    UpdateQualityCheckedStates();
                 }
                 else if (m_codec != null && (m_codec is INotifyPropertyChanged) && m_codecChangedHandler != null)
                 {
