@@ -1035,6 +1035,13 @@ namespace AudioRecorderFree
 				{
 					this.BeginStoryboard((System.Windows.Media.Animation.Storyboard)this.Resources["endLengthyProgress"]);
 				}));
+
+			// A null target means the save failed, so there is no file to add or reload.
+			if (targetURI == null)
+			{
+				UpdateToolControls(false);
+				return;
+			}
 			
 			// A name not yet in the library means a new file, which is added. Otherwise the track
 			// was overwritten, so the selected track is reloaded and both players get it again.

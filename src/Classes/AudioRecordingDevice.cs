@@ -684,9 +684,8 @@ namespace AudioRecorderFree.Classes
                     if (audioFormat == null)
                         throw new Exception("No.AudioFormat");
 
-                    // An earlier run that threw after Open skips the Close at the end of the
-                    // success path. The device can therefore still be open here, and it is closed
-                    // so that it can be reopened with the chosen format.
+                    // A device left open (the finally block below closes it after every run) is
+                    // closed so that it can be reopened with the chosen format.
                     if (m_device.IsOpened)  
                         m_device.Close();
 
@@ -867,6 +866,9 @@ namespace AudioRecorderFree.Classes
             }
             finally
             {
+                // A run that threw after Open skipped the Close above.
+                if (m_device != null && m_device.IsOpened)
+                    m_device.Close();
                 if (m_recordTargetFile != null) m_recordTargetFile.Dispose();
                 m_recordTargetFile = null;
                 m_volumeBuffer[0] = 0;
@@ -916,7 +918,8 @@ namespace AudioRecorderFree.Classes
         {
             log.Info("AudioRecordingDevice: Recording worker completed");
 
-            // A worker started since then (a record test after the CanRecord probe) is kept.
+            // A worker started since then (a new recording, or a record test after the CanRecord
+            // probe) is kept.
             if (m_recordingThread != sender)
                 return;
             m_recordingThread.Dispose();

@@ -222,7 +222,7 @@ namespace AudioRecorderFree.Classes
                     while (Peru.System.FileExists(targetAudioFileUri))
                     {
                         relativeFilename.Dispose();
-                        relativeFilename = new Uri(altRelFilenameString.Replace(ext, "(" + (iter) + ")" + ext));
+                        relativeFilename = new Uri(altRelFilenameString.Substring(0, altRelFilenameString.Length - ext.Length) + "(" + (iter) + ")" + ext);
                         targetAudioFileUri.Dispose();
                         targetAudioFileUri = Peru.System.ConvertUriFromSourceToDestinationFolder(relativeFilename, (parentRelativeFilenameUri != null) ? parentRelativeFilenameUri : targetFolderUri, targetFolderUri);
                         iter++;

@@ -172,13 +172,18 @@ namespace AudioRecorderFree.Classes
         }
 
         /// <summary>
-        /// The watcher stays off for the whole add and is re-armed by the completion handler. The
-        /// file is remembered for selection only when bSelect is set and exactly one file is
-        /// passed. The static worker reference is replaced with a new worker.
+        /// The watcher stays off for the whole add and is re-armed by the completion handler,
+        /// unless bKeepWatchers is set (an add the watcher itself asks for, so that further new
+        /// files are still seen). The file is remembered for selection only when bSelect is set
+        /// and exactly one file is passed. The static worker reference is replaced with a new
+        /// worker.
         /// </summary>
-        public void AddFiles(String sRootURI, List<AddFileInfo> aFiles, bool bSelect = false)
+        public void AddFiles(String sRootURI, List<AddFileInfo> aFiles, bool bSelect = false, bool bKeepWatchers = false)
         {
-            AppInfo.MusicInfo.DisableWatchers();
+            if (!bKeepWatchers)
+            {
+                AppInfo.MusicInfo.DisableWatchers();
+            }
             if (bSelect)
             {
                 if (aFiles.Count == 1)
@@ -220,7 +225,7 @@ namespace AudioRecorderFree.Classes
                         e.Cancel = true;
                         return;
                     }
-                    addFile(file);
+                    addFile(file, worker);
                     GC.Collect();
                     GC.WaitForPendingFinalizers();
                 }
@@ -237,6 +242,12 @@ namespace AudioRecorderFree.Classes
         /// </summary>
         void addFilesWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // A worker cancelled by CleanUp leaves the worker started since then, and its
+            // watchers, to that worker.
+            if (addFilesWorker != sender)
+            {
+                return;
+            }
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
                 AppInfo.MainWindow.UpdateLayout();
@@ -276,7 +287,7 @@ namespace AudioRecorderFree.Classes
         /// SourceEndTime is always set to the start offset. The method returns true even when the
         /// file is unplayable and therefore not listed.
         /// </summary>
-        private bool addFile(AddFileInfo file)
+        private bool addFile(AddFileInfo file, AshBackgroundWorker worker)
         {
             MusicTrack track = new MusicTrack();
 
@@ -346,6 +357,11 @@ namespace AudioRecorderFree.Classes
                     {
                         lock (this.m_ListLock)
                         {
+                            // A cancelled load belongs to a list that CleanUp has cleared since.
+                            if (worker.CancellationPending)
+                            {
+                                return;
+                            }
                             int idx = getIndex(track);
 
                             Tracks.Insert(idx, track);
@@ -688,6 +704,7 @@ namespace AudioRecorderFree.Classes
                     m_pWatcher.Deleted -= new FileSystemEventHandler(onFileDeleted);
                     m_pWatcher.Created -= new FileSystemEventHandler(onFileCrated);
                     m_pWatcher.EnableRaisingEvents = false;
+                    m_pWatcher.Dispose();
                     m_pWatcher = null;
                 }
             }
@@ -737,8 +754,7 @@ namespace AudioRecorderFree.Classes
 
         /// <summary>
         /// Runs on a watcher thread. Only supported extensions pass. The add goes through AddFiles,
-        /// which turns the watcher off until that add completes, so events in that time are not
-        /// seen.
+        /// which keeps the watcher on, so files created in the meantime are added as well.
         /// </summary>
         private void onFileCrated(object sender, FileSystemEventArgs e)
         {
@@ -778,8 +794,8 @@ namespace AudioRecorderFree.Classes
         /// <summary>
         /// Matches the old full URI. If the new base name is already listed, the entry is left as
         /// it is. When no entry was updated, the new path is handled like a created file. Invoke
-        /// blocks this thread, which still holds the list lock, until the UI thread has finished,
-        /// so bFound is read afterwards.
+        /// blocks this thread until the UI thread has finished, so bFound is read afterwards; the
+        /// list lock is let go meanwhile, as the inserts on the UI thread take it too.
         /// </summary>
         private void onFileRenamed(object sender, RenamedEventArgs e)
         {
@@ -806,26 +822,34 @@ namespace AudioRecorderFree.Classes
                         {
                             selectedTrack = true;
                         }
-                        Application.Current.Dispatcher.Invoke(new Action(() =>
+                        System.Threading.Monitor.Exit(this.m_ListLock);
+                        try
                         {
-                            string newName = Pathes.GetFileNameWithoutExtension(newUri);
-                            //recheck, to be sure (newfound file case --> no double entry!)
-                            if (!AppInfo.MusicInfo.ContainsFilename(newName))
+                            Application.Current.Dispatcher.Invoke(new Action(() =>
                             {
-                                if (track != null)
+                                string newName = Pathes.GetFileNameWithoutExtension(newUri);
+                                //recheck, to be sure (newfound file case --> no double entry!)
+                                if (!AppInfo.MusicInfo.ContainsFilename(newName))
                                 {
-                                    track.RenameFilename(newName);
-                                }
-                                track.SourceURI = newUri;
-                                this.UpdateSelectedTrack(track);
+                                    if (track != null)
+                                    {
+                                        track.RenameFilename(newName);
+                                    }
+                                    track.SourceURI = newUri;
+                                    this.UpdateSelectedTrack(track);
 
-                                if (selectedTrack)
-                                {
-                                    AppInfo.MainWindow.TitleControl.UpdateTitle(track);
+                                    if (selectedTrack)
+                                    {
+                                        AppInfo.MainWindow.TitleControl.UpdateTitle(track);
+                                    }
+                                    bFound = true;
                                 }
-                                bFound = true;
-                            }
-                        }));
+                            }));
+                        }
+                        finally
+                        {
+                            System.Threading.Monitor.Enter(this.m_ListLock);
+                        }
                         break;
                     }
                     else
@@ -861,14 +885,24 @@ namespace AudioRecorderFree.Classes
                 {
                     if (track.SourceURI.Equals(newUri))
                     {
-                        System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
+                        // The list lock is let go while the UI thread removes the entry, as
+                        // the inserts there take it too.
+                        System.Threading.Monitor.Exit(this.m_ListLock);
+                        try
                         {
-                            if (AppInfo.IsEditMode)
+                            System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                             {
-                                AppInfo.MainWindow.AbortCutEditor();
-                            }
-                            Tracks.Remove(track);
-                        }));
+                                if (AppInfo.IsEditMode)
+                                {
+                                    AppInfo.MainWindow.AbortCutEditor();
+                                }
+                                Tracks.Remove(track);
+                            }));
+                        }
+                        finally
+                        {
+                            System.Threading.Monitor.Enter(this.m_ListLock);
+                        }
                         break;
                     }
                     else
@@ -883,7 +917,7 @@ namespace AudioRecorderFree.Classes
         {
             List<AddFileInfo> addFilesList = new List<AddFileInfo>();
             addFilesList.Add(new AddFileInfo(newUri));
-            AddFiles(AppInfo.PropertiesInfo.GetSelectedFolder(), addFilesList);
+            AddFiles(AppInfo.PropertiesInfo.GetSelectedFolder(), addFilesList, false, true);
         }
 
         /// <summary>

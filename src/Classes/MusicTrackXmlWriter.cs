@@ -22,10 +22,10 @@ namespace AudioRecorderFree.Classes
 		/// <returns>the converted XML string</returns>
 		private static string doubleToXmlString(double fValue)
 		{
-			// "f" uses the current culture's decimal digits, and the culture separator is then
-			// swapped for a dot. For example, 1.5 under a comma culture gives "1,50" and then
-			// "1.50".
-			string s =  string.Format("{0:f}", fValue);
+			// "R" keeps every digit the value needs to read back the same, and the culture
+			// separator is then swapped for a dot. For example, 1.005 under a comma culture gives
+			// "1,005" and then "1.005".
+			string s =  string.Format("{0:R}", fValue);
 			s = s.Replace(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator, ".");
 			return s;
 		}

@@ -386,10 +386,15 @@ namespace AudioRecorderFree.Classes
 		public void InitTrackAudioSourceForEditor()
 		{
 			// Unlike InitTrackAudioSource, this builds a new source whenever a track is set, even
-			// if one is already held.
+			// if one is already held; that one is disposed.
 			if (m_currentTrack == null)
 			{
 				return;
+			}
+			if (m_currentAudioSource != null)
+			{
+				// prevent a mem-leak
+				m_currentAudioSource.Dispose();
 			}
 
 			m_currentAudioSource = Utils.CreateAudioSourceFromMusicTrack(m_currentTrack,	

@@ -71,7 +71,7 @@ namespace AudioRecorderFree.Classes
 			for(int i = 0; i < Peru.Media.System.AudioInDevices.Count; i++)
 			{
 				aAudioInDevice = Peru.Media.System.AudioInDevices[i];
-                bool bIsLoopBack = aAudioInDevice.IsLoopBack;
+                bool bIsLoopBack = aAudioInDevice != null && aAudioInDevice.IsLoopBack;
 
 				if(aAudioInDevice != null)
 				{
@@ -234,6 +234,7 @@ namespace AudioRecorderFree.Classes
 			Peru.Uri newFolder = Utils.PeruUriFromString(newFolderPathOrUri);
 			if(!newFolder.IsFolder)
 			{
+				newFolder.Dispose();
 				return false;
 			}
 

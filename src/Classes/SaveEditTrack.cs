@@ -10,7 +10,7 @@ namespace AudioRecorderFree.Classes
     /// <summary>
     /// Saves the selected record track on a background worker, forwards worker progress to the main
     /// window's progress label, and raises SaveTrackCompleted with the worker's target URI when it
-    /// finishes.
+    /// finishes (null when the save failed).
     /// </summary>
     public class SaveEditTrack
     {
@@ -115,15 +115,16 @@ namespace AudioRecorderFree.Classes
 
         private void thread_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // UserData stays null when there was no worker, and then no completion event is
-            // raised.
-            if (this.thread.UserData != null)
+            if (e.Error != null)
             {
-                Peru.Uri targetURI = (Peru.Uri)this.thread.UserData;
-                if (SaveTrackCompleted != null && targetURI != null)
-                {
-                    SaveTrackCompleted(targetURI);
-                }
+                log.Exception(e.Error);
+            }
+            // UserData stays null when there was no worker or the save failed, and the completion
+            // event then reports a null target.
+            Peru.Uri targetURI = (Peru.Uri)this.thread.UserData;
+            if (SaveTrackCompleted != null)
+            {
+                SaveTrackCompleted(targetURI);
             }
 
             if (this.thread != null) this.thread.Dispose();

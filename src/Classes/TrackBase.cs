@@ -44,10 +44,11 @@ namespace AudioRecorderFree.Classes
             {
                 return;
             }
+            // SourceURI goes first: the Title setter derives the short and tooltip titles from it.
+            this.SourceURI = baseTrack.SourceURI;
             this.Title = baseTrack.Title;
             this.Date = baseTrack.Date;
             this.Duration = baseTrack.Duration;
-            this.SourceURI = baseTrack.SourceURI;
             m_pIcon = Application.Current.Resources["AudioRecorder.AudioTrackImage"] as BitmapSource;
         }
         #endregion

@@ -180,7 +180,9 @@ namespace AudioRecorderFree.Classes
 
                     if (!Peru.System.FolderExists(parentDirURI))
                     {
-                        throw new UnauthorizedAccessException(String.Format("Could not create target directory '{0}'", Utils.PeruUriToString(parentDirURI)));
+                        string sParentDir = Utils.PeruUriToString(parentDirURI);
+                        parentDirURI.Dispose();
+                        throw new UnauthorizedAccessException(String.Format("Could not create target directory '{0}'", sParentDir));
                     }
                 }
                 if (parentDirURI != null)

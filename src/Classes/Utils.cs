@@ -101,7 +101,7 @@ namespace AudioRecorderFree.Classes
             if(bRemoveScheme)
             {
                 string sScheme = uri.Scheme;
-                if (sScheme != null && sScheme.Length > 0) sDisplayPath.Replace(sScheme, "");
+                if (sScheme != null && sScheme.Length > 0 && sDisplayPath.StartsWith(sScheme + ":")) sDisplayPath = sDisplayPath.Substring(sScheme.Length + 1);
             }
             // Leading slashes are stripped so the display path never starts with one.
             while (sDisplayPath.StartsWith("/"))
@@ -123,9 +123,9 @@ namespace AudioRecorderFree.Classes
         }
 
         /// <summary>
-        /// Builds the temporary name by inserting the temp extension before the fragment, so the
-        /// fragment stays at the end. Without a fragment it is appended. A null or folder Uri
-        /// yields null.
+        /// Builds the temporary name by inserting the temp extension before the fragment, which
+        /// ends the string form, so the fragment stays at the end. Without a fragment it is
+        /// appended. A null or folder Uri yields null.
         /// </summary>
         public static Peru.Uri getTempFileUri(Peru.Uri fileUri)
         {
@@ -138,7 +138,7 @@ namespace AudioRecorderFree.Classes
             }
             else
             {
-                sUri = sUri.Replace(sFragment, Constants.AudioRecorderTempExtension + sFragment);
+                sUri = sUri.Substring(0, sUri.Length - sFragment.Length) + Constants.AudioRecorderTempExtension + sFragment;
             }
             Peru.Uri tempUri = new Peru.Uri(sUri);
             return tempUri;

@@ -50,6 +50,12 @@ namespace AudioRecorderFree.Tests
             File.WriteAllText(take1, "");
             Assert.Equal(Path.Combine(m_folder, "Take(2).mp3"), Generate("Take.mp3"));
 
+            // the counter goes before the last extension only; a name without one gets it at the end
+            File.WriteAllText(Path.Combine(m_folder, "Old.mp3.mp3"), "");
+            Assert.Equal(Path.Combine(m_folder, "Old.mp3(1).mp3"), Generate("Old.mp3.mp3"));
+            File.WriteAllText(Path.Combine(m_folder, "Take"), "");
+            Assert.Equal(Path.Combine(m_folder, "Take(1)"), Generate("Take"));
+
             // a Windows-style relative name keeps its sub folder; an absolute name keeps only its name
             Assert.Equal(Path.Combine(m_folder, "Sub", "Take.mp3"), Generate("Sub\\Take.mp3"));
             Assert.Equal(Path.Combine(m_folder, "Other.wav"), Generate(Path.Combine(Path.GetTempPath(), "elsewhere", "Other.wav")));
@@ -100,7 +106,7 @@ namespace AudioRecorderFree.Tests
                     XmlDocument doc = new XmlDocument();
                     doc.LoadXml(TrackXmlWriter.createXmlFromTrack(track));
 
-                    // the culture decides the number of decimals, the writer the "."
+                    // the writer writes "." whatever the culture
                     XmlNode node = doc.SelectSingleNode("/AudioRecorder/Tracks/Track");
                     Assert.Matches(@"^0\.750*$", node["TrackStart"].InnerText);
                     Assert.Matches(@"^1\.50*$", node["SourceStartTime"].InnerText);
