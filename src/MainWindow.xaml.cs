@@ -101,6 +101,7 @@ namespace AudioRecorderFree
 					if (!MusicStudio.Interop.MusicStudio.OnWindowShown(this))
 					{
 						Close();
+						return;
 					}
 					else
 					{
@@ -686,6 +687,7 @@ namespace AudioRecorderFree
 			// Timer for Recordview
 			if (m_recordViewTimer != null)
 			{
+				m_recordViewTimer.Stop();
 				m_recordViewTimer = null;
 			}
 			DispatcherTimer delayTimer = new DispatcherTimer();
@@ -729,10 +731,18 @@ namespace AudioRecorderFree
 				message = message.Replace("%DEVICENAME%", AppInfo.PropertiesInfo.AudioInDevice.Name);
 				String caption = Lang._("AudioRecorder.Messages.Information.Caption", "Information");
 
-				// Recording is stopped only when the message box returns true.
+				// The timer waits while the message is open, so no second message opens on top of
+				// it. Recording is stopped only when the message box returns true; otherwise the
+				// check goes on, unless the viewer has ended or replaced this timer meanwhile.
+				DispatcherTimer timer = (DispatcherTimer)sender;
+				timer.Stop();
 				if (AudioRecorderMessageBox.ShowMessage(AppInfo.MainWindow, caption, message))
 				{
 					this.HandleRecordStopButtonClicked();
+				}
+				else if (timer == this.m_recordViewTimer)
+				{
+					timer.Start();
 				}
 			}
 		}
@@ -1010,20 +1020,21 @@ namespace AudioRecorderFree
 		{
 			log.Info("Save copy file");
 
-			Dispatcher.Invoke(DispatcherPriority.Normal, new Action(
-			() =>
-			{
-				this.BeginStoryboard((System.Windows.Media.Animation.Storyboard)this.Resources["beginLengthyProgress"]);
-			}));
-
 			SaveEditTrack save = new SaveEditTrack(new SaveTrackWorker(), true);
 			save.SaveTrackCompleted += SaveTrack_SaveTrackCompleted;
 			double startPos = EditorPlayer.EditorControl.getStartCutTimestamp();
 			double endPos = EditorPlayer.EditorControl.getEndCutTimestamp();
 			double duration = endPos - startPos;
-			// A copy is saved only when the end cut lies after the start cut.
+			// A copy is saved only when the end cut lies after the start cut; only then is the
+			// progress overlay shown, which the completion handler ends.
 			if (duration > 0d)
 			{
+				Dispatcher.Invoke(DispatcherPriority.Normal, new Action(
+				() =>
+				{
+					this.BeginStoryboard((System.Windows.Media.Animation.Storyboard)this.Resources["beginLengthyProgress"]);
+				}));
+
 				save.Execute(startPos, endPos);
 			}
 		}

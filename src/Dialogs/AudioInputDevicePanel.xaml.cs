@@ -288,6 +288,7 @@ namespace AudioRecorderFree.Dialogs
                     // A device that cannot record is reported through the same handler that
                     // asynchronous test errors use.
                     AudioInDevice_OnRecordingError(this, m_audioProject.AudioInDevice.LastRecordingErrorType, m_audioProject.AudioInDevice.LastLocalizedRecordingErrorMessage);
+                    TestAudioDeviceButton.IsEnabled = true;
                     return;
                 }
 				m_audioProject.AudioInDevice.StartTestRecordingAsync(new AudioRecordingDevice.RecordingErrorHandler(AudioInDevice_OnRecordingError));

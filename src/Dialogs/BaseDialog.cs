@@ -219,7 +219,7 @@ namespace AudioRecorderFree.Dialogs
 
 			if(m_helpButton != null)
 			{
-				m_helpButton.Click -= new RoutedEventHandler(m_okButton_MouseButtonUp);
+				m_helpButton.Click -= new RoutedEventHandler(HelpButton_Click);
 			}
 			m_helpButton = this.Template.FindName("HelpButton", this) as Button;
 			// The help button is only made visible when a topic is set; otherwise its template

@@ -119,16 +119,16 @@ namespace AudioRecorderFree.Dialogs
                     }
                 }
 
-                this.ContextMenuClosing += CodecPanel_ContextMenuClosing;
+                this.Unloaded += CodecPanel_Unloaded;
             }
         }
 
-        private void CodecPanel_ContextMenuClosing(object sender, ContextMenuEventArgs e)
+        private void CodecPanel_Unloaded(object sender, RoutedEventArgs e)
         {
             // remove event handler from 'navigate complete' to bind to codesettings usercontrol 
             if ((this.m_onSettingsPageLoadedCallback != null) && (this.CodecSettings != null))
             {
-                // After this, pages loaded by later navigations are no longer given a codec.
+                // The panel is unloaded with its window, so no later navigation needs a codec.
                 this.CodecSettings.NavigationService.LoadCompleted -= this.m_onSettingsPageLoadedCallback;
             }
             this.m_onSettingsPageLoadedCallback = null;

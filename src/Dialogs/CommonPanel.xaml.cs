@@ -45,7 +45,7 @@ namespace AudioRecorderFree.Dialogs
                 if (IsInDesignMode)
                     return;
                 this.m_project.Filename = value;
-                this.OnPropertyChanged("SelectedOutputFolder");
+                this.OnPropertyChanged("EnteredFileName");
             }
 		}
 		public string SelectedOutputFolder
@@ -122,6 +122,7 @@ namespace AudioRecorderFree.Dialogs
 				// "D:\Rec" becomes "D:\Rec\".
 				SelectedOutputFolder = sFolder +@"\";
 			}
+			dlg.Dispose();
 		}
 
         private void SortListBoxCheckBox_Click(object sender, RoutedEventArgs e)

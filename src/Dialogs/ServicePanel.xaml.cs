@@ -226,11 +226,19 @@ namespace AudioRecorderFree.Dialogs
     {
       var button = (ServiceMenuButton)(sender as FrameworkElement);
       // The badge and the global counters are updated before the message is executed, so the
-      // update happens even when the result closes the app.
+      // update happens even when the result closes the app. A message whose badge is already
+      // collapsed was read before and counts down no further.
+      bool bUnread = button.NewsCountVisibility == Visibility.Visible;
       button.SetNewsCountCollapsed();
-      AppInfo.InAppMessageCount--;
-      AppInfo.MainWindow.SetInAppMessageCount(AppInfo.InAppMessageCount);
-      AppInfo.InAppMessages.Remove((Ash_Inet2.InAppMessageType)button.InAppMessageType);
+      if (bUnread)
+      {
+        AppInfo.InAppMessageCount--;
+        AppInfo.MainWindow.SetInAppMessageCount(AppInfo.InAppMessageCount);
+      }
+      if (AppInfo.InAppMessages != null)
+      {
+        AppInfo.InAppMessages.Remove((Ash_Inet2.InAppMessageType)button.InAppMessageType);
+      }
 
       Ash_Inet2.AinetResult result = AshInetHelper.ExecuteAshInetInAppMessageIndex(button.IndexOfMessage);
       // A silent error that asks for a restart also closes the app.
