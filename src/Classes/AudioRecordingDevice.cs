@@ -26,7 +26,7 @@ namespace AudioRecorderFree.Classes
 
         private string                                      m_sName = null;
         private Peru.Types.MediaAPI                         m_api = Peru.Types.MediaAPI.UNKNOWN;
-        private Peru.Types.AudioDeviceState                 m_state = Peru.Types.AudioDeviceState.UNKNOWN;
+        private Peru.Types.AudioDeviceState                 m_state = Peru.Types.AudioDeviceState.AUDIO_DEVICE_STATE_UNKNOWN;
         private bool                                        m_bIsSelected = false;
         private Peru.Media.AudioInDevice                    m_device = null;
 

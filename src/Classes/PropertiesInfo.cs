@@ -59,7 +59,7 @@ namespace AudioRecorderFree.Classes
 		{
 			log.Info("Collecting recording devices");
 
-			MediaApi = MediaAPI.MEDIA_API_UNKNOWN;
+			MediaApi = MediaAPI.UNKNOWN;
 
             // m_bIsLoopBack is still false at construction, so only the stored setting decides
             // whether loopback inputs are listed.
@@ -79,17 +79,17 @@ namespace AudioRecorderFree.Classes
                     // is enabled; other inputs always are.
                     if (!bIsLoopBack || bShowLoopBack)
                     {
-                        if (aAudioInDevice.MediaAPI == MediaAPI.MEDIA_API_MMSYSTEM)
+                        if (aAudioInDevice.MediaAPI == MediaAPI.MMSystem)
                         {
                             logDevice(aAudioInDevice, "MMSystem");
                             mmSytemDevices.Add(new AudioRecordingDevice(aAudioInDevice));
                         }
-                        else if (aAudioInDevice.MediaAPI == MediaAPI.MEDIA_API_DIRECTSOUND)
+                        else if (aAudioInDevice.MediaAPI == MediaAPI.DirectShow)
                         {
                             logDevice(aAudioInDevice, "DirectShow");
                             directShowDevices.Add(new AudioRecordingDevice(aAudioInDevice));
                         }
-                        else if (aAudioInDevice.MediaAPI == MediaAPI.MEDIA_API_WASAPI)
+                        else if (aAudioInDevice.MediaAPI == MediaAPI.WASAPI)
                         {
                             logDevice(aAudioInDevice, "WASAPI");
                             wasapiDevices.Add(new AudioRecordingDevice(aAudioInDevice));
@@ -113,17 +113,17 @@ namespace AudioRecorderFree.Classes
 				loopbackDevice = new AudioRecordingDevice(aAudioInDevice);
                 if (bShowLoopBack)
                 {
-				    if(loopbackDevice.MediaAPI == MediaAPI.MEDIA_API_MMSYSTEM)
+				    if(loopbackDevice.MediaAPI == MediaAPI.MMSystem)
 				    {
 					    logDevice(aAudioInDevice, "MMSystem");
 					    mmSytemDevices.Add(loopbackDevice);
 				    }
-				    else if(loopbackDevice.MediaAPI == MediaAPI.MEDIA_API_WASAPI)
+				    else if(loopbackDevice.MediaAPI == MediaAPI.WASAPI)
 				    {
 					    logDevice(aAudioInDevice, "WASAPI");
 					    wasapiDevices.Add(loopbackDevice);
 				    }
-				    else if(loopbackDevice.MediaAPI == MediaAPI.MEDIA_API_DIRECTSOUND)
+				    else if(loopbackDevice.MediaAPI == MediaAPI.DirectShow)
 				    {
 					    logDevice(aAudioInDevice, "DirectShow");
 					    directShowDevices.Add(loopbackDevice);
@@ -315,21 +315,21 @@ namespace AudioRecorderFree.Classes
 				if(IsInDesignMode)
 				{
 					ObservableCollection<AudioRecordingDevice> arrDevices = new ObservableCollection<AudioRecordingDevice>();
-					arrDevices.Add( new AudioRecordingDevice("Audio Device 1", MediaAPI.MEDIA_API_MMSYSTEM, AudioDeviceState.AUDIO_DEVICE_STATE_UNKNOWN));
-					arrDevices.Add( new AudioRecordingDevice("Audio Device 2", MediaAPI.MEDIA_API_MMSYSTEM, AudioDeviceState.AUDIO_DEVICE_STATE_ACTIVE));
-					AudioRecordingDevice aDevice = new AudioRecordingDevice("Audio Device with very very long name", MediaAPI.MEDIA_API_WASAPI, AudioDeviceState.AUDIO_DEVICE_STATE_UNPLUGGED); 
+					arrDevices.Add( new AudioRecordingDevice("Audio Device 1", MediaAPI.MMSystem, AudioDeviceState.AUDIO_DEVICE_STATE_UNKNOWN));
+					arrDevices.Add( new AudioRecordingDevice("Audio Device 2", MediaAPI.MMSystem, AudioDeviceState.AUDIO_DEVICE_STATE_ACTIVE));
+					AudioRecordingDevice aDevice = new AudioRecordingDevice("Audio Device with very very long name", MediaAPI.WASAPI, AudioDeviceState.AUDIO_DEVICE_STATE_UNPLUGGED); 
 					aDevice.IsSelected = true;
 					arrDevices.Add( aDevice );
-					arrDevices.Add( new AudioRecordingDevice("Audio Device 4", MediaAPI.MEDIA_API_DIRECTSOUND, AudioDeviceState.AUDIO_DEVICE_STATE_DISABLED));
+					arrDevices.Add( new AudioRecordingDevice("Audio Device 4", MediaAPI.DirectShow, AudioDeviceState.AUDIO_DEVICE_STATE_DISABLED));
 
 					return arrDevices;
 				}
 
-				if(MediaApi == MediaAPI.MEDIA_API_MMSYSTEM)
+				if(MediaApi == MediaAPI.MMSystem)
 					return MMSystemDevices;
-				else if(MediaApi == MediaAPI.MEDIA_API_WASAPI)
+				else if(MediaApi == MediaAPI.WASAPI)
 					return WASAPIDevices;
-				else if(MediaApi == MediaAPI.MEDIA_API_DIRECTSOUND)
+				else if(MediaApi == MediaAPI.DirectShow)
 					return DirectShowDevices;
 
 				return new ObservableCollection<AudioRecordingDevice>();

@@ -62,7 +62,7 @@ namespace AudioRecorderFree.Controls
                 // thumb parks on the end marker and the player is stopped at the end cut time.
                 if (changeThumbGrabberPosition(new Point(tmpPosition, 0)) == false)
                 {
-                    if (AppInfo.Player != null && AppInfo.Player.State == MusicStudio.Interop.Player.PlayerState.PLS_PLAY)
+                    if (AppInfo.Player != null && AppInfo.Player.State == MusicStudio.Interop.Player.PlayerState.Play)
                     {
                         changeThumbGrabberPosition(EndCutSpliter.CutSplitterPosition);
                         if (StopPlayer != null) StopPlayer(getEndCutTimestamp());

@@ -28,7 +28,7 @@ namespace AudioRecorderFree.Controls
 
 
         private DateTime m_LastEventTimestamp = DateTime.Now;
-        private MusicStudio.Interop.Player.PlayerState m_lastEventPlayerState = MusicStudio.Interop.Player.PlayerState.Disposed;
+        private MusicStudio.Interop.Player.PlayerState m_lastEventPlayerState = MusicStudio.Interop.Player.PlayerState.Stop;
         
         public Player()
         {
@@ -213,8 +213,8 @@ namespace AudioRecorderFree.Controls
 
             if (AppInfo.Player != null)
             {
-                // Stop is skipped for a player that already reports Disposed.
-                if (AppInfo.Player.State != MusicStudio.Interop.Player.PlayerState.Disposed)
+                // Stop is skipped for a player that already reports Stop.
+                if (AppInfo.Player.State != MusicStudio.Interop.Player.PlayerState.Stop)
                 {
                     AppInfo.Player.Stop();
                 }
@@ -275,7 +275,7 @@ namespace AudioRecorderFree.Controls
         {
             if (this.PlayerProperties == null)
                 return;
-            if (bForceUpdate || this.m_lastEventPlayerState == MusicStudio.Interop.Player.PlayerState.Playing)
+            if (bForceUpdate || this.m_lastEventPlayerState == MusicStudio.Interop.Player.PlayerState.Play)
             {
                 this.PlayerProperties.Duration = fMaximum;
                 this.PlayerProperties.CurrentTime = fValue;
@@ -289,10 +289,10 @@ namespace AudioRecorderFree.Controls
         /// </summary>
         private bool Player_Position(double duration, double position, MusicStudio.Interop.Player.PlayerState state)
         {
-            // Reacts only to the transition into Disposed. A repeated Disposed report is ignored,
+            // Reacts only to the transition into Stop. A repeated Stop report is ignored,
             // and so is one that follows Stop or StopAndPlay, because both already set the last
-            // state to Disposed.
-            if (state == MusicStudio.Interop.Player.PlayerState.Disposed && this.m_lastEventPlayerState != state)
+            // state to Stop.
+            if (state == MusicStudio.Interop.Player.PlayerState.Stop && this.m_lastEventPlayerState != state)
             {
                 this.Dispatcher.BeginInvoke((Action)(() =>
                 {
@@ -323,7 +323,7 @@ namespace AudioRecorderFree.Controls
             this.m_lastEventPlayerState = state;
 
             // if paused => make sure we won't skip to next actions
-            if ( state != MusicStudio.Interop.Player.PlayerState.Playing ||
+            if ( state != MusicStudio.Interop.Player.PlayerState.Play ||
                 (DateTime.Now - this.m_LastEventTimestamp).TotalMilliseconds > 250)
             {
                 this.m_LastEventTimestamp = DateTime.Now;
@@ -364,9 +364,9 @@ namespace AudioRecorderFree.Controls
                 AppInfo.Player.Stop();
                 this.DisposePlayerNoLock();
             }
-            // Marking the state Disposed here keeps a later Disposed callback from being treated
+            // Marking the state Stop here keeps a later Stop callback from being treated
             // as the end of a track.
-            this.m_lastEventPlayerState = MusicStudio.Interop.Player.PlayerState.Disposed;
+            this.m_lastEventPlayerState = MusicStudio.Interop.Player.PlayerState.Stop;
             return;
         }
 
@@ -381,9 +381,9 @@ namespace AudioRecorderFree.Controls
             {
                 AppInfo.Player.Stop();
             }
-            // The player is stopped but not disposed or cleared. Marking the state Disposed
+            // The player is stopped but not disposed or cleared. Marking the state Stop
             // suppresses the end-of-track handling in Player_Position.
-            this.m_lastEventPlayerState = MusicStudio.Interop.Player.PlayerState.Disposed;
+            this.m_lastEventPlayerState = MusicStudio.Interop.Player.PlayerState.Stop;
             return;
         }
 
@@ -422,13 +422,13 @@ namespace AudioRecorderFree.Controls
                     if ( AppInfo.Player != null )
                     {
                         // Pause? let us resume it!
-                        if ( AppInfo.Player.State == MusicStudio.Interop.Player.PlayerState.Paused )
+                        if ( AppInfo.Player.State == MusicStudio.Interop.Player.PlayerState.Pause )
                         {
                             this.VolumeControlButton.UpdateInteropPlayerVolume();
 
                             AppInfo.Player.Pause();
 
-                            if (AppInfo.Player.State == MusicStudio.Interop.Player.PlayerState.Playing)
+                            if (AppInfo.Player.State == MusicStudio.Interop.Player.PlayerState.Play)
                             {
                                 if(this.PlayPauseButton.IsChecked != true)
                                     this.PlayPauseButton.IsChecked = true;
@@ -441,7 +441,7 @@ namespace AudioRecorderFree.Controls
                         }
 
                         // Stopped => make it disposed
-                        else if ( AppInfo.Player.State == MusicStudio.Interop.Player.PlayerState.Disposed )
+                        else if ( AppInfo.Player.State == MusicStudio.Interop.Player.PlayerState.Stop )
                         {
                             this.DisposePlayerNoLock();
                         }
@@ -516,7 +516,7 @@ namespace AudioRecorderFree.Controls
                     }
                     else
                     {
-                        if ( AppInfo.Player.State == MusicStudio.Interop.Player.PlayerState.Disposed )
+                        if ( AppInfo.Player.State == MusicStudio.Interop.Player.PlayerState.Stop )
                         {
                             this.DisposePlayerNoLock();
                             this.PlayPauseButton.IsChecked = false;
@@ -527,7 +527,7 @@ namespace AudioRecorderFree.Controls
                             // player is still Playing, the toggle stays checked.
                             AppInfo.Player.Pause();
 
-                            if (AppInfo.Player.State == MusicStudio.Interop.Player.PlayerState.Playing )
+                            if (AppInfo.Player.State == MusicStudio.Interop.Player.PlayerState.Play )
                             {
                                 if ( this.PlayPauseButton.IsChecked != true)
                                     this.PlayPauseButton.IsChecked = true;
@@ -557,7 +557,7 @@ namespace AudioRecorderFree.Controls
                 // Whether playback continues is captured before disposal, since disposal loses the
                 // state. Only a player that was Playing resumes on the new track.
                 bCanPlayPreviousTrack =     (AppInfo.Player != null) 
-                                         && (AppInfo.Player.State == MusicStudio.Interop.Player.PlayerState.Playing);
+                                         && (AppInfo.Player.State == MusicStudio.Interop.Player.PlayerState.Play);
                 if (AppInfo.Player != null)
                 {
                     this.DisposePlayerNoLock();
@@ -598,7 +598,7 @@ namespace AudioRecorderFree.Controls
             lock (AppInfo.PlayerLock)
             {
                 bCanPlayNextTrack =     (AppInfo.Player != null) 
-                                     && (AppInfo.Player.State == MusicStudio.Interop.Player.PlayerState.Playing);
+                                     && (AppInfo.Player.State == MusicStudio.Interop.Player.PlayerState.Play);
                 if (AppInfo.Player != null)
                 {
                     this.DisposePlayerNoLock();
@@ -667,7 +667,7 @@ namespace AudioRecorderFree.Controls
                 lock (AppInfo.PlayerLock)
                 {
                     if (    AppInfo.Player != null 
-                        && AppInfo.Player.State != MusicStudio.Interop.Player.PlayerState.Disposed)
+                        && AppInfo.Player.State != MusicStudio.Interop.Player.PlayerState.Stop)
                     {
                         AppInfo.Player.Seek(_newValue);
                     }

@@ -235,7 +235,7 @@ namespace AudioRecorderFree.Dialogs
             {
                 if (IsInDesignMode)
                 {
-                    return new AudioRecordingDevice("Selected Recording Device", Peru.Types.MediaAPI.DirectShow, Peru.Types.AudioDeviceState.Active);
+                    return new AudioRecordingDevice("Selected Recording Device", Peru.Types.MediaAPI.DirectShow, Peru.Types.AudioDeviceState.AUDIO_DEVICE_STATE_ACTIVE);
                 }
                 if (m_audioProject == null)
                     return null;

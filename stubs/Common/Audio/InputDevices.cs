@@ -6,20 +6,12 @@ using System.Diagnostics;
 
 namespace Peru.Types
 {
-    /// <summary>
-    /// The files spell the APIs in two ways; both names are the same value. The first name is
-    /// the one ToString shows.
-    /// </summary>
     public enum MediaAPI
     {
         UNKNOWN = 0,
         MMSystem = 1,
         DirectShow = 2,
-        WASAPI = 3,
-        MEDIA_API_UNKNOWN = UNKNOWN,
-        MEDIA_API_MMSYSTEM = MMSystem,
-        MEDIA_API_DIRECTSOUND = DirectShow,
-        MEDIA_API_WASAPI = WASAPI
+        WASAPI = 3
     }
 
     public enum AudioDeviceState
@@ -29,9 +21,7 @@ namespace Peru.Types
         AUDIO_DEVICE_STATE_DISABLED = 2,
         AUDIO_DEVICE_STATE_UNPLUGGED = 3,
         RECORDING = 4,
-        RECORDING_PAUSED = 5,
-        UNKNOWN = AUDIO_DEVICE_STATE_UNKNOWN,
-        Active = AUDIO_DEVICE_STATE_ACTIVE
+        RECORDING_PAUSED = 5
     }
 }
 
@@ -208,9 +198,9 @@ namespace Peru.Media
             {
                 switch (index)
                 {
-                    case 0: return new AudioInDevice(1, "Microphone (Test Tone)", MediaAPI.MEDIA_API_MMSYSTEM, false);
-                    case 1: return new AudioInDevice(2, "Microphone (Test Tone)", MediaAPI.MEDIA_API_DIRECTSOUND, false);
-                    case 2: return new AudioInDevice(3, "Microphone (Test Tone)", MediaAPI.MEDIA_API_WASAPI, false);
+                    case 0: return new AudioInDevice(1, "Microphone (Test Tone)", MediaAPI.MMSystem, false);
+                    case 1: return new AudioInDevice(2, "Microphone (Test Tone)", MediaAPI.DirectShow, false);
+                    case 2: return new AudioInDevice(3, "Microphone (Test Tone)", MediaAPI.WASAPI, false);
                     default: throw new ArgumentOutOfRangeException("index");
                 }
             }
@@ -218,7 +208,7 @@ namespace Peru.Media
 
         public AudioInDevice DefaultLoopBackDevice
         {
-            get { return new AudioInDevice(4, "Stereo Mix (Test Tone)", MediaAPI.MEDIA_API_WASAPI, true); }
+            get { return new AudioInDevice(4, "Stereo Mix (Test Tone)", MediaAPI.WASAPI, true); }
         }
 
         public AudioInDevice SystemDefault

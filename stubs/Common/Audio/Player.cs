@@ -11,19 +11,14 @@ namespace MusicStudio.Interop
     public class Player : global::System.IDisposable
     {
         /// <summary>
-        /// The files spell the states in several ways; these are aliases of one value each.
-        /// Stop (Disposed) is also the state at the end of the source.
+        /// Stop is also the state at the end of the source.
         /// </summary>
         public enum PlayerState
         {
             Stop = 0,
             Play = 1,
             Pause = 2,
-            PLS_RECORD = 3,
-            Disposed = Stop,
-            Playing = Play,
-            PLS_PLAY = Play,
-            Paused = Pause
+            PLS_RECORD = 3
         }
 
         public delegate bool PositionHandler(double duration, double position, PlayerState state);
