@@ -26,7 +26,7 @@ namespace AudioRecorderFree
         public const string Registry_Codec_Setting_KBitRateNominal = "KBitRateNominal";
 
         public const string Registry_MediaApi_Settings = @"Recording\MediaApi";
-        public const string Registry_InputDrive_Settings = @"Recording\InputDevice";
+        public const string Registry_InputDevice_Settings = @"Recording\InputDevice";
         public const string Registry_IsLoopBack_Settings = @"Recording\IsLoopBack";
         public const string Registry_Recording_ShowLoopBackInRecording = @"Recording\ShowLoopBackInRecording";
 

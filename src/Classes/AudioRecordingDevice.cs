@@ -279,11 +279,11 @@ namespace AudioRecorderFree.Classes
 
         public void StartTestRecordingAsync(RecordingErrorHandler errorCallback)
         {
-            var appType = AppInfo.PropertiesInfo;
+            var propertiesInfo = AppInfo.PropertiesInfo;
 
-            if ((appType != null) && (appType.Codec != null))
+            if ((propertiesInfo != null) && (propertiesInfo.Codec != null))
             {
-                m_recordingCodec = appType.Codec;
+                m_recordingCodec = propertiesInfo.Codec;
             }
             else
             {
@@ -294,7 +294,7 @@ namespace AudioRecorderFree.Classes
 
             // The callback is dropped after one start failure, and the worker's finally block
             // clears it as well, so it fires at most once per run.
-            m_currentRecordingErrorCallback = errorCallback == null ? null : new RecordingErrorHandler(errorCallback.Invoke);
+            m_currentRecordingErrorCallback = errorCallback;
 
 
             m_bIsInTestMode = true;
@@ -317,22 +317,22 @@ namespace AudioRecorderFree.Classes
 
         public bool StartRecordingAsync(RecordingErrorHandler errorCallback)
         {
-            var appType     = AppInfo.PropertiesInfo;
+            var propertiesInfo     = AppInfo.PropertiesInfo;
             
 
-            if ((appType != null) && (null != appType.Codec))
+            if ((propertiesInfo != null) && (null != propertiesInfo.Codec))
             {
                 m_bIsInTestMode = false;
 
 
                 // Create new track name
-                string sNewFilename = appType.Filename + appType.Codec.FileExtension[0];
+                string sNewFilename = propertiesInfo.Filename + propertiesInfo.Codec.FileExtension[0];
 
 
                 // Get track path (real audio)
                 try
                 {
-                    m_recordTargetFile = FilenameGenerator.Generate(appType.SelectedFolder, sNewFilename, true);
+                    m_recordTargetFile = FilenameGenerator.Generate(propertiesInfo.SelectedFolder, sNewFilename, true);
                 }
                 catch (System.Exception ex)
                 {
@@ -342,7 +342,7 @@ namespace AudioRecorderFree.Classes
                     return false;
                 }
 
-                m_recordingCodec = appType.Codec;
+                m_recordingCodec = propertiesInfo.Codec;
                 DontAddFile = false;
             }
             else
@@ -354,7 +354,7 @@ namespace AudioRecorderFree.Classes
             }
 
 
-            m_currentRecordingErrorCallback = errorCallback == null ? null : new RecordingErrorHandler(errorCallback.Invoke);
+            m_currentRecordingErrorCallback = errorCallback;
 
 
 

@@ -70,10 +70,10 @@ namespace AudioRecorderFree.Classes
             filename = checkFormatString(filename);
 
             string dest_format = "";
-            AudioRecorderFree.Interfaces.ISelectedCodec keyInfo = AppInfo.PropertiesInfo;
-            if (keyInfo != null && keyInfo.Codec != null)
+            AudioRecorderFree.Interfaces.ISelectedCodec selectedCodec = AppInfo.PropertiesInfo;
+            if (selectedCodec != null && selectedCodec.Codec != null)
             {
-                dest_format = keyInfo.Codec.Name;
+                dest_format = selectedCodec.Codec.Name;
             }
             // %FORMAT% names the selected output codec, not the format of the source file. It is
             // replaced after checkFormatString, so a "%" in the codec name or in the localized

@@ -27,7 +27,7 @@ namespace AudioRecorderFree.Classes
     {
         private static readonly Common.Logging.Interfaces.ILog log = Common.Logging.Classes.LogfileManager.Instance.GetCurrentClassLogger();
 
-        protected bool doAnayzeBeatsOnAddFiles;
+        protected bool doAnalyzeBeatsOnAddFiles;
         private object bpmLocker = new object();
 
         protected AudioRecorderFree.Classes.Worker.BeatFinderWorker bpmWorker;
@@ -296,13 +296,13 @@ namespace AudioRecorderFree.Classes
             track.FileSize = Peru.System.GetFileSize(file.Uri);
             if (file.SourceStartOffset > 0.0)
             {
-                track.SourceStartTime = (double)file.SourceStartOffset;
+                track.SourceStartTime = file.SourceStartOffset;
             }
             if (file.Duration > 0.0)
             {
-                track.SourceDuration = (double)file.Duration;
+                track.SourceDuration = file.Duration;
             }
-            track.SourceEndTime = (double)file.SourceStartOffset;
+            track.SourceEndTime = file.SourceStartOffset;
 
             FileObject fileObject = FileSystemManager.GetFileObject(file.Uri);
             if (fileObject != null)
@@ -310,10 +310,10 @@ namespace AudioRecorderFree.Classes
                 // The creation time comes in microseconds and is stored in milliseconds, e.g.
                 // 2,000,000 becomes 2,000. A negative value means no time, and Date is left
                 // unchanged.
-                long ticks = fileObject.GetCreatedTimeMicros();
-                if (ticks >= 0)
+                long createdMicros = fileObject.GetCreatedTimeMicros();
+                if (createdMicros >= 0)
                 {
-                    track.Date = ticks / 1000;
+                    track.Date = createdMicros / 1000;
                 }
                 fileObject.Dispose();
             }
@@ -390,10 +390,10 @@ namespace AudioRecorderFree.Classes
                     fileObject = Peru.FileSystemManager.GetFileObject(this.SelectedRecordTrack.SourceURI);
                     if (fileObject != null)
                     {
-                        long ticks = fileObject.GetCreatedTimeMicros();
-                        if (ticks >= 0)
+                        long createdMicros = fileObject.GetCreatedTimeMicros();
+                        if (createdMicros >= 0)
                         {
-                            this.SelectedRecordTrack.Date = ticks / 1000;
+                            this.SelectedRecordTrack.Date = createdMicros / 1000;
                         }
                         fileObject.Dispose();
                     }
@@ -419,10 +419,10 @@ namespace AudioRecorderFree.Classes
                 track.FileSize = Peru.System.GetFileSize(track.SourceURI);
                 FileObject fileObject = null;
                 fileObject = Peru.FileSystemManager.GetFileObject(track.SourceURI);
-                long ticks = fileObject.GetCreatedTimeMicros();
-                if (ticks >= 0)
+                long createdMicros = fileObject.GetCreatedTimeMicros();
+                if (createdMicros >= 0)
                 {
-                    track.Date = ticks / 1000;
+                    track.Date = createdMicros / 1000;
                 }
                 fileObject.Dispose();
 
@@ -442,7 +442,7 @@ namespace AudioRecorderFree.Classes
             try
             {
                 track.IsPlayable = true;
-                testSource = Utils.CreateAudioSourceFromMusicTrack(track, 44100, 2, 2, doAnayzeBeatsOnAddFiles);
+                testSource = Utils.CreateAudioSourceFromMusicTrack(track, 44100, 2, 2, doAnalyzeBeatsOnAddFiles);
                 if (testSource != null && testSource.IsOk)
                 {
                     track.Duration = testSource.Duration;
@@ -453,7 +453,7 @@ namespace AudioRecorderFree.Classes
                     {
                         track.SourceDuration = testSource.Duration;
                     }
-                    if (doAnayzeBeatsOnAddFiles)
+                    if (doAnalyzeBeatsOnAddFiles)
                     {
                         // One beat worker serves all tracks: a track is queued onto the running
                         // worker, or a new worker is started. The lock pairs with the completion
@@ -702,7 +702,7 @@ namespace AudioRecorderFree.Classes
                 {
                     m_pWatcher.Renamed -= new RenamedEventHandler(onFileRenamed);
                     m_pWatcher.Deleted -= new FileSystemEventHandler(onFileDeleted);
-                    m_pWatcher.Created -= new FileSystemEventHandler(onFileCrated);
+                    m_pWatcher.Created -= new FileSystemEventHandler(onFileCreated);
                     m_pWatcher.EnableRaisingEvents = false;
                     m_pWatcher.Dispose();
                     m_pWatcher = null;
@@ -738,7 +738,7 @@ namespace AudioRecorderFree.Classes
                         fileSystemWatcher.NotifyFilter = NotifyFilters.FileName | NotifyFilters.LastWrite;
                         fileSystemWatcher.Renamed += new RenamedEventHandler(onFileRenamed);
                         fileSystemWatcher.Deleted += new FileSystemEventHandler(onFileDeleted);
-                        fileSystemWatcher.Created += new FileSystemEventHandler(onFileCrated);
+                        fileSystemWatcher.Created += new FileSystemEventHandler(onFileCreated);
 
                         this.m_pWatcher = fileSystemWatcher;
 
@@ -756,7 +756,7 @@ namespace AudioRecorderFree.Classes
         /// Runs on a watcher thread. Only supported extensions pass. The add goes through AddFiles,
         /// which keeps the watcher on, so files created in the meantime are added as well.
         /// </summary>
-        private void onFileCrated(object sender, FileSystemEventArgs e)
+        private void onFileCreated(object sender, FileSystemEventArgs e)
         {
             lock (this.m_WatcherLock)
             {
@@ -979,21 +979,21 @@ namespace AudioRecorderFree.Classes
             int low_border = 0;
             int middle_idx = Tracks.Count - 1;
             int high_border = Tracks.Count - 1;
-            Uri _sourceUri = item.SourceURI;
+            Uri sourceUri = item.SourceURI;
             // Lists of one or two entries skip the search; the scan then covers every index.
             if (Tracks.Count > 2)
             {
                 do
                 {
-                    int compVal = NumericBasedStringComparer(Tracks[middle_idx].SourceURI, _sourceUri);
+                    int compVal = NumericBasedStringComparer(Tracks[middle_idx].SourceURI, sourceUri);
                     if (compVal < 0)
                     {
                         low_border = middle_idx;
                         middle_idx = high_border;
-                        int quarter = (middle_idx - low_border) / 2;
-                        if (quarter > 10)
+                        int half = (middle_idx - low_border) / 2;
+                        if (half > 10)
                         {
-                            middle_idx -= quarter;
+                            middle_idx -= half;
                         }
                         else
                         {
@@ -1003,10 +1003,10 @@ namespace AudioRecorderFree.Classes
                     if (compVal > 0)
                     {
                         high_border = middle_idx;
-                        int quarter = (middle_idx - low_border) / 2;
-                        if (quarter > 10)
+                        int half = (middle_idx - low_border) / 2;
+                        if (half > 10)
                         {
-                            middle_idx -= quarter;
+                            middle_idx -= half;
                         }
                         else
                         {
@@ -1015,7 +1015,7 @@ namespace AudioRecorderFree.Classes
                     }
                     if (compVal == 0)
                     {
-                        idx = (middle_idx = middle_idx + 1);
+                        idx = middle_idx + 1;
                         bexit = true;
                     }
                 } while (bexit == false);
@@ -1025,7 +1025,7 @@ namespace AudioRecorderFree.Classes
             {
                 for (int i = low_border; i <= middle_idx; i++)
                 {
-                    if (NumericBasedStringComparer(Tracks[i].SourceURI, _sourceUri) > 0)
+                    if (NumericBasedStringComparer(Tracks[i].SourceURI, sourceUri) > 0)
                     {
                         idx = i;
                         break;
@@ -1036,7 +1036,7 @@ namespace AudioRecorderFree.Classes
 
             if (idx < 0)
             {
-                return (middle_idx = middle_idx + 1);
+                return middle_idx + 1;
             }
             return idx;
         }

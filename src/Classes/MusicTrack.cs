@@ -139,8 +139,7 @@ namespace AudioRecorderFree.Classes
 		{
 			// Requires SourceURI to be set. The source extension is appended directly with no
 			// separator, so "Song" becomes "Song" followed by the source's FileExtension.
-			string filename = rename + m_sourceURI.FileExtension;
-			Filename = filename;
+			Filename = rename + m_sourceURI.FileExtension;
 		}
 		#endregion
 
@@ -369,7 +368,7 @@ namespace AudioRecorderFree.Classes
 		/// <summary>
 		/// Property <see cref="TrackBase.BeatsPerMinute" />
 		/// </summary>
-		public new double BeatsPerMinute
+		public double BeatsPerMinute
 		{
 			get { return m_fBpms; }
 			set
@@ -388,7 +387,7 @@ namespace AudioRecorderFree.Classes
 		/// <summary>
 		/// Property <see cref="TrackBase.IsLoadingBeats" />
 		/// </summary>
-		public new bool IsLoadingBeats
+		public bool IsLoadingBeats
 		{
 			get { return m_bIsLoadingBpm; }
 			set
@@ -410,7 +409,7 @@ namespace AudioRecorderFree.Classes
 		/// <summary>
 		/// Property <see cref="TrackBase.RecommendedStartTime" />
 		/// </summary>
-		public new double RecommendedStartTime
+		public double RecommendedStartTime
 		{
 			get { return m_fRecommendedStartTime; }
 			set
@@ -424,7 +423,7 @@ namespace AudioRecorderFree.Classes
 		/// <summary>
 		/// Property <see cref="TrackBase.RecommendedEndTime" />
 		/// </summary>
-		public new double RecommendedEndTime
+		public double RecommendedEndTime
 		{
 			get { return m_fRecommendedEndTime; }
 			set
@@ -440,7 +439,7 @@ namespace AudioRecorderFree.Classes
 		/// <summary>
 		/// Property <see cref="TrackBase.SpeedFactor" />
 		/// </summary>
-		public new double SpeedFactor
+		public double SpeedFactor
 		{
 			get { return m_fSpeedFactor; }
 			protected set
@@ -458,7 +457,7 @@ namespace AudioRecorderFree.Classes
 		/// <summary>
 		/// Method <see cref="TrackBase.updateSpeedFactor" /> implemented
 		/// </summary>
-		public new void updateSpeedFactor(double fTargetBpm)
+		public void updateSpeedFactor(double fTargetBpm)
 		{
 			// An unknown or zero BPM gives a neutral factor of 1 instead of dividing by zero.
 			if (m_fBpms <= 0)

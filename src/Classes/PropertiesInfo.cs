@@ -37,13 +37,13 @@ namespace AudioRecorderFree.Classes
 
         #region Properties
 
-		private ObservableCollection<AudioRecordingDevice> mmSytemDevices = new ObservableCollection<AudioRecordingDevice>();
+		private ObservableCollection<AudioRecordingDevice> mmSystemDevices = new ObservableCollection<AudioRecordingDevice>();
 		private ObservableCollection<AudioRecordingDevice> directShowDevices = new ObservableCollection<AudioRecordingDevice>();
 		private ObservableCollection<AudioRecordingDevice> wasapiDevices = new ObservableCollection<AudioRecordingDevice>();
 		private AudioRecordingDevice loopbackDevice = null;
 
         private AudioRecordingDevice m_pSelectedDevice = null;
-        private AudioRecordingDevice m_pAudioInDrive = null;
+        private AudioRecordingDevice m_pAudioInDevice = null;
         private string m_sInputDeviceName = "";
         private string m_sDateFormat = "dd.MM.yyyy";
         private Peru.Uri m_selectedFolder = null;
@@ -82,7 +82,7 @@ namespace AudioRecorderFree.Classes
                         if (aAudioInDevice.MediaAPI == MediaAPI.MMSystem)
                         {
                             logDevice(aAudioInDevice, "MMSystem");
-                            mmSytemDevices.Add(new AudioRecordingDevice(aAudioInDevice));
+                            mmSystemDevices.Add(new AudioRecordingDevice(aAudioInDevice));
                         }
                         else if (aAudioInDevice.MediaAPI == MediaAPI.DirectShow)
                         {
@@ -116,7 +116,7 @@ namespace AudioRecorderFree.Classes
 				    if(loopbackDevice.MediaAPI == MediaAPI.MMSystem)
 				    {
 					    logDevice(aAudioInDevice, "MMSystem");
-					    mmSytemDevices.Add(loopbackDevice);
+					    mmSystemDevices.Add(loopbackDevice);
 				    }
 				    else if(loopbackDevice.MediaAPI == MediaAPI.WASAPI)
 				    {
@@ -169,19 +169,19 @@ namespace AudioRecorderFree.Classes
 			loopbackDevice = null;
 
 			// delete AudioInDevice
-			if(m_pAudioInDrive != null)
+			if(m_pAudioInDevice != null)
 			{
-				m_pAudioInDrive.Dispose();
+				m_pAudioInDevice.Dispose();
 			}
-			m_pAudioInDrive = null;
+			m_pAudioInDevice = null;
 
 			// delete Device collections
 			// MMSystem
-			for(int i = 0; i < mmSytemDevices.Count; i++)
+			for(int i = 0; i < mmSystemDevices.Count; i++)
 			{
-				mmSytemDevices[i].Dispose();
+				mmSystemDevices[i].Dispose();
 			}
-			mmSytemDevices.Clear();
+			mmSystemDevices.Clear();
 			// DirectShow
 			for(int i = 0; i < directShowDevices.Count; i++)
 			{
@@ -244,7 +244,7 @@ namespace AudioRecorderFree.Classes
 			return true;
 		}
 
-		public bool DisplayOuputFolderOnResultPage
+		public bool DisplayOutputFolderOnResultPage
 		{
 			get { return true; }
 		}
@@ -286,7 +286,7 @@ namespace AudioRecorderFree.Classes
 
 		public ObservableCollection<AudioRecordingDevice> MMSystemDevices
 		{
-			get { return mmSytemDevices; }
+			get { return mmSystemDevices; }
 		}
 
 		public ObservableCollection<AudioRecordingDevice> DirectShowDevices
@@ -338,22 +338,22 @@ namespace AudioRecorderFree.Classes
 
         public AudioRecordingDevice AudioInDevice
         {
-            get { return m_pAudioInDrive; }
+            get { return m_pAudioInDevice; }
             // Any recording still running on the outgoing device is stopped before the swap, with
             // DontAddFile set first so the stop call already sees it; assigning the same device
             // again also stops it.
             set
             {
-                if(m_pAudioInDrive != null)
+                if(m_pAudioInDevice != null)
                 {
-                    if(m_pAudioInDrive.IsRecording)
+                    if(m_pAudioInDevice.IsRecording)
                     {
-                        m_pAudioInDrive.DontAddFile = true;
-                        m_pAudioInDrive.StopRecording(true);
+                        m_pAudioInDevice.DontAddFile = true;
+                        m_pAudioInDevice.StopRecording(true);
                     }
                 }
 
-                m_pAudioInDrive = value;
+                m_pAudioInDevice = value;
                 this.OnPropertyChanged("AudioInDevice");
             }
         }
@@ -370,7 +370,7 @@ namespace AudioRecorderFree.Classes
                     // This writes the field directly rather than going through AudioInDevice, so a
                     // recording in progress is not stopped here; both notifications are still
                     // raised so bindings refresh.
-                    m_pAudioInDrive = m_pSelectedDevice;
+                    m_pAudioInDevice = m_pSelectedDevice;
                 }
 
                 this.OnPropertyChanged("SelectedAudioInDevice");
@@ -460,7 +460,7 @@ namespace AudioRecorderFree.Classes
             MediaApi = (MediaAPI)AppInfo.ValueStore.LoadInt(Constants.Registry_MediaApi_Settings, -1);
 
             // inputDrive
-            m_sInputDeviceName = AppInfo.ValueStore.LoadString(Constants.Registry_InputDrive_Settings, "");
+            m_sInputDeviceName = AppInfo.ValueStore.LoadString(Constants.Registry_InputDevice_Settings, "");
 
             // Check devices and look if there is a saved one if yes select it if not the default
             // If saved device isn't found take default one from system
@@ -480,7 +480,7 @@ namespace AudioRecorderFree.Classes
             {
                 log.Info("AudioInDevice == null");
                 this.SelectedAudioInDevice = new AudioRecordingDevice(Peru.Media.System.AudioInDevices.SystemDefault);
-                if ((object)this.SelectedAudioInDevice != null)
+                if (this.SelectedAudioInDevice != null)
                 {
                     log.Info("AudioInDevice: default");
                     this.MediaApi = SelectedAudioInDevice.MediaAPI;
@@ -522,7 +522,7 @@ namespace AudioRecorderFree.Classes
             // store selected input device
             if (AudioInDevice != null && AudioInDevice.Device != null)
             {
-                AppInfo.ValueStore.StoreString(Constants.Registry_InputDrive_Settings, AudioInDevice.Device.Name);
+                AppInfo.ValueStore.StoreString(Constants.Registry_InputDevice_Settings, AudioInDevice.Device.Name);
             }
 
             // store selected media api
@@ -551,10 +551,10 @@ namespace AudioRecorderFree.Classes
         /// </summary>
         public bool CheckInputDevices()
         {
-	        log.Info("mmSytemDevices.Count: " + mmSytemDevices.Count.ToString());
+	        log.Info("mmSystemDevices.Count: " + mmSystemDevices.Count.ToString());
 	        log.Info("wasapiDevices.Count: " + wasapiDevices.Count.ToString());
 	        log.Info("directShowDevices.Count: " + directShowDevices.Count.ToString());
-            if ((mmSytemDevices.Count < 1 &&
+            if ((mmSystemDevices.Count < 1 &&
                 wasapiDevices.Count < 1 &&
                 directShowDevices.Count < 1)
                 && SelectedAudioInDevice.Name.Length < 1)

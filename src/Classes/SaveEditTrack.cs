@@ -105,7 +105,7 @@ namespace AudioRecorderFree.Classes
                 worker.Progress -= worker_Progress;
                 // UserData hands the target URI to thread_RunWorkerCompleted, which runs after
                 // DoWork returns.
-                this.thread.UserData = worker.TragetUri;
+                this.thread.UserData = worker.TargetUri;
             }
             else
             {

@@ -18,8 +18,8 @@ namespace AudioRecorderFree.Classes
         protected string m_sTitle = "";
         protected string m_sDisplayTitle = "";
         protected string m_sToolTipTitle = "";
-        private long m_fDateTime;
-        protected double m_bLength;
+        private long m_nDateTime;
+        protected double m_fLength;
         protected Peru.Uri m_sourceURI;
         protected double m_fSourceStartTime;
         
@@ -128,15 +128,15 @@ namespace AudioRecorderFree.Classes
             get
             {
                 // Stored values of zero or less always read back as 0.
-                if (m_fDateTime <= 0)
+                if (m_nDateTime <= 0)
                 {
                     return 0;
                 }
-                return m_fDateTime;
+                return m_nDateTime;
             }
             set
             {
-                m_fDateTime = value;
+                m_nDateTime = value;
                 OnPropertyChanged("Date");
             }
         }
@@ -146,20 +146,20 @@ namespace AudioRecorderFree.Classes
         {
             get
             {
-                return m_bLength;
+                return m_fLength;
             }
             set
             {
-                m_bLength = value;
+                m_fLength = value;
                 // NaN and negative lengths are stored as 0, so bound views never show a negative
                 // duration.
-                if (Double.IsNaN(m_bLength))
+                if (Double.IsNaN(m_fLength))
                 {
-                    m_bLength = 0;
+                    m_fLength = 0;
                 }
-                else if (m_bLength < 0)
+                else if (m_fLength < 0)
                 {
-                    m_bLength = 0;
+                    m_fLength = 0;
                 }
                 OnPropertyChanged("Duration");
             }

@@ -148,9 +148,9 @@ namespace AudioRecorderFree.Classes
                 outputFormat = new AudioFormat(fileUri,
                     codec.SampleRate, codec.Channels, codec.BytesPerSample, 
                     codec.AudioQuality,
-                    (int)(codec.KBitRateNominal * 1000),
-                    (int)(codec.KBitRateMin * 1000),
-                    (int)(codec.KBitRateMax * 1000));
+                    codec.KBitRateNominal * 1000,
+                    codec.KBitRateMin * 1000,
+                    codec.KBitRateMax * 1000);
 
                 if (outputFormat == null || !outputFormat.IsOk)
                 {

@@ -73,7 +73,7 @@ namespace AudioRecorderFree.Classes
             Peru.Uri pUri = null;
             try
             {
-                if (sUri.IndexOf(":/", (int)2) >= 0)
+                if (sUri.IndexOf(":/", 2) >= 0)
                 {
                     pUri = new Peru.Uri(sUri);
                 }
@@ -140,12 +140,11 @@ namespace AudioRecorderFree.Classes
             {
                 sUri = sUri.Substring(0, sUri.Length - sFragment.Length) + Constants.AudioRecorderTempExtension + sFragment;
             }
-            Peru.Uri tempUri = new Peru.Uri(sUri);
-            return tempUri;
+            return new Peru.Uri(sUri);
         }
 
-        // find anchestor object of the control, in which event occured
-        public static T FindAnchestor<T>(System.Windows.DependencyObject current, bool bReturnTopMost = false)
+        // find ancestor object of the control, in which event occured
+        public static T FindAncestor<T>(System.Windows.DependencyObject current, bool bReturnTopMost = false)
             where T : class
         {
             // Walks up the visual tree starting at current itself. With bReturnTopMost it recurses
@@ -158,7 +157,7 @@ namespace AudioRecorderFree.Classes
                     if (bReturnTopMost)
                     {
                         System.Windows.DependencyObject dependencyObject =
-                            FindAnchestor<T>(System.Windows.Media.VisualTreeHelper.GetParent(current), bReturnTopMost) as System.Windows.DependencyObject;
+                            FindAncestor<T>(System.Windows.Media.VisualTreeHelper.GetParent(current), bReturnTopMost) as System.Windows.DependencyObject;
 
                         if (dependencyObject != null && dependencyObject is T) return (T)(object)dependencyObject;
                     }

@@ -18,7 +18,7 @@ namespace AudioRecorderFree.Controls
         public ShortcutUserControl()
 		{
             // ParentWindow may stay null here; InitShortCuts and AddShortCut retry the lookup.
-            ParentWindow = Utils.FindAnchestor<ChromelessShortCutWindow>(this, false);
+            ParentWindow = Utils.FindAncestor<ChromelessShortCutWindow>(this, false);
             m_bShortCutsRegistered = false;
         }
 
@@ -46,7 +46,7 @@ namespace AudioRecorderFree.Controls
         public void InitShortCuts()
         {
             if (ParentWindow == null)
-                ParentWindow = Utils.FindAnchestor<ChromelessShortCutWindow>(this, false);
+                ParentWindow = Utils.FindAncestor<ChromelessShortCutWindow>(this, false);
             // Registration runs once until RemoveShortCuts clears the flag.
             if (m_bShortCutsRegistered)
                 return;
@@ -87,7 +87,7 @@ namespace AudioRecorderFree.Controls
             if (Gesture == null || string.IsNullOrEmpty(sCommand))
                 return false;
             if (ParentWindow == null)
-                ParentWindow = Utils.FindAnchestor<ChromelessShortCutWindow>(this, false);
+                ParentWindow = Utils.FindAncestor<ChromelessShortCutWindow>(this, false);
             ChromelessShortCutWindow window = ParentWindow;
             if (window == null)
                 return false;

@@ -14,6 +14,6 @@ namespace AudioRecorderFree.Interfaces
         /// </summary>
         bool SetSelectedFolder(string newFolderPathOrUri);
 
-        bool DisplayOuputFolderOnResultPage { get; }
+        bool DisplayOutputFolderOnResultPage { get; }
     }
 }

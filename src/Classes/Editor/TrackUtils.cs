@@ -65,16 +65,16 @@ namespace AudioRecorderFree.Classes.Editor
             sourceTrack.TrackStart = fTrackStart;
             
             // The +1 includes both ends, e.g. 1 s of source gives 101 samples at 0.01 s spacing.
-            int nCltCnt = (int)(fCompleteSourceDuration / TrackConstants.TrackValueInterval) + 1;
+            int nSampleCount = (int)(fCompleteSourceDuration / TrackConstants.TrackValueInterval) + 1;
             List<float> leftAmpl = new List<float>();
             List<float> rightAmpl = new List<float>();
 
-            for (int counter = 0; counter < nCltCnt; counter++)
+            for (int counter = 0; counter < nSampleCount; counter++)
             {
-                double fDim = (double)counter * TrackConstants.TrackValueInterval;
+                double fTime = counter * TrackConstants.TrackValueInterval;
 
-                leftAmpl.Add((float)(Math.Sin(fDim) * fMaxAmplitude));
-                rightAmpl.Add((float)(Math.Cos(fDim) * fMaxAmplitude));
+                leftAmpl.Add((float)(Math.Sin(fTime) * fMaxAmplitude));
+                rightAmpl.Add((float)(Math.Cos(fTime) * fMaxAmplitude));
             }
             return sourceTrack;
         }

@@ -68,25 +68,25 @@ namespace AudioRecorderFree.Classes.Editor
             return fDefault;
         }
 
-        private static int getIntValue(XmlElement parent, string sElementName, int fDefault)
+        private static int getIntValue(XmlElement parent, string sElementName, int nDefault)
         {
             int iResult = 0;
-            // The default is passed as text, so a missing element parses straight to fDefault.
-            if (int.TryParse(getStringValue(parent, sElementName, fDefault.ToString()), out iResult))
+            // The default is passed as text, so a missing element parses straight to nDefault.
+            if (int.TryParse(getStringValue(parent, sElementName, nDefault.ToString()), out iResult))
             {
                 return iResult;
             }
-            return fDefault;
+            return nDefault;
         }
 
-        private static int getIntAttribute(XmlElement parent, string sElementName, int fDefault)
+        private static int getIntAttribute(XmlElement parent, string sAttributeName, int nDefault)
         {
             int iResult = 0;
-            if (int.TryParse(parent.GetAttribute(sElementName), out iResult))
+            if (int.TryParse(parent.GetAttribute(sAttributeName), out iResult))
             {
                 return iResult;
             }
-            return fDefault;
+            return nDefault;
         }
 
         /// <summary>

@@ -121,7 +121,7 @@ namespace AudioRecorderFree.Classes.Worker
                 }
                 catch (Exception ex)
                 {
-                    log.Info("BeatFinderWorkercksWorker - Error while analyzing file: " + pTrack.SourceURI);
+                    log.Info("BeatFinderWorker - Error while analyzing file: " + pTrack.SourceURI);
                     log.Exception(ex);
                     beatsPerMinute = 0;
                     fRecommendedStartTime = 0;

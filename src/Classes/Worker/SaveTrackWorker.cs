@@ -34,7 +34,7 @@ namespace AudioRecorderFree.Classes.Worker
 
         public void Execute(MusicTrack pMusicTrack, bool bIsCopy, double cutStartTime, double cutEndTime)
         {
-            // Exceptions never leave this method. Callers learn the outcome only through TragetUri,
+            // Exceptions never leave this method. Callers learn the outcome only through TargetUri,
             // which is null after a failure or an abort, Aborted and LastError.
             try
             {
@@ -45,23 +45,23 @@ namespace AudioRecorderFree.Classes.Worker
                 if (pTrack == null) return;
 
                 // Opens the source once to learn its full length.
-                AudioRecorderFree.Classes.Editor.Track pNTrack = AudioRecorderFree.Classes.Editor.TrackUtils.createTrackFromUri(pTrack.SourceURI, false, null);
-                if (pNTrack == null)
+                AudioRecorderFree.Classes.Editor.Track pEditorTrack = AudioRecorderFree.Classes.Editor.TrackUtils.createTrackFromUri(pTrack.SourceURI, false, null);
+                if (pEditorTrack == null)
                 {
                     throw new Exception("Could not load track data for file: " + pTrack.SourceURI.Filename);
                 }
 
                 // A cutEndTime of zero or below keeps the file's end, e.g. start 2 and end 0 on a
                 // 60 s file gives 2..60.
-                pNTrack.SourceStartTime = cutStartTime;
+                pEditorTrack.SourceStartTime = cutStartTime;
                 if (cutEndTime > 0)
                 {
-                    pNTrack.SourceEndTime = cutEndTime;
+                    pEditorTrack.SourceEndTime = cutEndTime;
                 }
-                pNTrack.TrackStart = 0;
+                pEditorTrack.TrackStart = 0;
 
                 PropertiesInfo pInfo = AppInfo.PropertiesInfo;
-                AudioRecorderFree.Interfaces.ICodec pEncoder = null;
+                AudioRecorderFree.Interfaces.ICodec pCodec = null;
                 m_pTargetURI = null;
 
                 if (pInfo != null && pInfo.Codec != null)
@@ -91,7 +91,7 @@ namespace AudioRecorderFree.Classes.Worker
                         m_pTargetURI = Utils.ClonePeruUri(pTrack.SourceURI);
                     }
 
-                    pEncoder = pInfo.Codec;
+                    pCodec = pInfo.Codec;
                 }
                 else
                 {
@@ -105,7 +105,7 @@ namespace AudioRecorderFree.Classes.Worker
                     {
                         throw new ArgumentException("SaveTrackWorker - invalid targetURI");
                     }
-                    DoWriteTrackListToFile(pNTrack, pEncoder, m_pTargetURI);
+                    DoWriteTrackListToFile(pEditorTrack, pCodec, m_pTargetURI);
                 }
                 catch (Exception ex)
                 {
@@ -123,7 +123,7 @@ namespace AudioRecorderFree.Classes.Worker
                 }
 
 
-                // On abort the target is disposed and cleared, so TragetUri reports no output.
+                // On abort the target is disposed and cleared, so TargetUri reports no output.
                 if (Aborted)
                 {
                     if (m_pTargetURI != null)
@@ -156,7 +156,7 @@ namespace AudioRecorderFree.Classes.Worker
         
         public virtual bool Aborted { get; set; }
 
-        public Peru.Uri TragetUri
+        public Peru.Uri TargetUri
         {
             get { return m_pTargetURI; }
         }
