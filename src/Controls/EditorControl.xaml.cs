@@ -82,11 +82,9 @@ namespace AudioRecorderFree.Controls
         {
             double curPosition = 0;
 
-            double width = m_fWidth;
-
             // Inverse of CalcPositionToDuration: 30 s at width 400 and duration 120 gives 100 px.
             // Only negative results are clamped.
-            curPosition = curTimestamp * width / TrackDuration;
+            curPosition = curTimestamp * m_fWidth / TrackDuration;
 
             if (curPosition < 0)
             {
@@ -139,22 +137,22 @@ namespace AudioRecorderFree.Controls
                     {
                         // Only one splitter becomes dragged. If both are hovered, the start
                         // splitter wins.
-                        checkDragedCutSplitterState();
+                        checkDraggedCutSplitterState();
 
                         if (changeCutSplitterPosition(position))
                         {
-                            PlayerCutSplitter tDragedCut = getDragedCutSplitter();
+                            PlayerCutSplitter tDraggedCut = getDraggedCutSplitter();
 
-                            if (tDragedCut != null)
+                            if (tDraggedCut != null)
                             {
-                                tDragedCut.CurrentSecond = CalcPositionToDuration(tDragedCut.CutSplitterPosition.X);
+                                tDraggedCut.CurrentSecond = CalcPositionToDuration(tDraggedCut.CutSplitterPosition.X);
 
                                 // If the moved start marker passes the thumb, or the moved end
                                 // marker passes it from the right, the thumb is pushed to the
                                 // marker. The marker already sits at this position, so the
                                 // inclusive range check accepts it.
-                                if ((this.PlayerThumb.Margin.Left < tDragedCut.CutSplitterPosition.X && tDragedCut.Position == PlayerCutSplitter.CutPositions.Start) ||
-                                    (this.PlayerThumb.Margin.Left > tDragedCut.CutSplitterPosition.X && tDragedCut.Position == PlayerCutSplitter.CutPositions.End))
+                                if ((this.PlayerThumb.Margin.Left < tDraggedCut.CutSplitterPosition.X && tDraggedCut.Position == PlayerCutSplitter.CutPositions.Start) ||
+                                    (this.PlayerThumb.Margin.Left > tDraggedCut.CutSplitterPosition.X && tDraggedCut.Position == PlayerCutSplitter.CutPositions.End))
                                 {
                                     changeThumbGrabberPosition(position);
                                 }
@@ -176,11 +174,11 @@ namespace AudioRecorderFree.Controls
             else
             {
                 // The button is up, so any drag ends here rather than in a button-up handler.
-                PlayerCutSplitter tDragedCut = getDragedCutSplitter();
+                PlayerCutSplitter tDraggedCut = getDraggedCutSplitter();
 
-                if (tDragedCut != null)
+                if (tDraggedCut != null)
                 {
-                    tDragedCut.IsDrag = false;
+                    tDraggedCut.IsDrag = false;
                 }
 
                 if (ThumbGrabber.IsDrag == true)
@@ -197,19 +195,17 @@ namespace AudioRecorderFree.Controls
 
         private bool changeCutSplitterPosition(Point position)
         {
-            double tmpDistance = m_fWidth;
+            PlayerCutSplitter tDraggedCut = getDraggedCutSplitter();
 
-            PlayerCutSplitter tDragedCut = getDragedCutSplitter();
-
-            if (tDragedCut != null && PositionCheck(tDragedCut, position))
+            if (tDraggedCut != null && PositionCheck(tDraggedCut, position))
             {
-                tDragedCut.CutSplitterPosition = position;
+                tDraggedCut.CutSplitterPosition = position;
 
                 // Applies to both splitters. The offset places the splitter's line on the cut
                 // position.
                 double splitterWidth = this.StartCutSpliter.ActualWidth - 1;
 
-                if (tDragedCut.Position == PlayerCutSplitter.CutPositions.Start)
+                if (tDraggedCut.Position == PlayerCutSplitter.CutPositions.Start)
                 {
                     StartCutOut.Width = position.X;
 
@@ -232,12 +228,12 @@ namespace AudioRecorderFree.Controls
                     // splitter's width is used for both splitters. Example: width 400, ActualWidth
                     // 11 (splitterWidth 10), X 300 gives (400 + 10) - (300 + 20) = 90, so
                     // EndCutOut is 100 = 400 - 300.
-                    position.X = (tmpDistance + splitterWidth) - (position.X + (2 * splitterWidth));
+                    position.X = (m_fWidth + splitterWidth) - (position.X + (2 * splitterWidth));
 
                     this.EndCutOut.Width = position.X + splitterWidth;
                 }
 
-                tDragedCut.SetOffset(position.X);
+                tDraggedCut.SetOffset(position.X);
 
                 return true;
             }
@@ -279,14 +275,14 @@ namespace AudioRecorderFree.Controls
             return false;
         }
 
-        private bool PositionCheck(PlayerCutSplitter pDragedCut, Point position)
+        private bool PositionCheck(PlayerCutSplitter pDraggedCut, Point position)
         {
             bool result = false;
 
             double tmpStartCutSplitter = StartCutSpliter.CutSplitterPosition.X;
             double tmpEndCutSplitter = EndCutSpliter.CutSplitterPosition.X;
 
-            double tmpDistance = pDragedCut.CutSplitterPosition.X - position.X;
+            double tmpDistance = pDraggedCut.CutSplitterPosition.X - position.X;
 
             if (tmpDistance < 0) tmpDistance *= -1;
 
@@ -298,7 +294,7 @@ namespace AudioRecorderFree.Controls
             {
                 result = true;
             }
-            else if (pDragedCut.Position == PlayerCutSplitter.CutPositions.Start)
+            else if (pDraggedCut.Position == PlayerCutSplitter.CutPositions.Start)
             {
                 result = tmpStartCutSplitter >= position.X ? true : false;
             }
@@ -326,7 +322,7 @@ namespace AudioRecorderFree.Controls
             return result;
         }
 
-        private void checkDragedCutSplitterState()
+        private void checkDraggedCutSplitterState()
         {
             if (StartCutSpliter != null && StartCutSpliter.IsDrag == false && StartCutSpliter.IsHover == true && EndCutSpliter.IsDrag == false)
             {
@@ -339,7 +335,7 @@ namespace AudioRecorderFree.Controls
             }
         }
 
-        private PlayerCutSplitter getDragedCutSplitter()
+        private PlayerCutSplitter getDraggedCutSplitter()
         {
             if (StartCutSpliter != null && StartCutSpliter.IsDrag == true)
             {
@@ -430,15 +426,15 @@ namespace AudioRecorderFree.Controls
             if(m_bFirst == true)
             {
                 StartCutSpliter.DefaultCutSplitterPosition = new Point(0, 0);
-                StartCutSpliter.setTimpstampLabel(this.StartTimestamp);
+                StartCutSpliter.setTimestampLabel(this.StartTimestamp);
                 StartCutSpliter.CurrentSecond = CalcPositionToDuration(StartCutSpliter.CutSplitterPosition.X);
 
                 EndCutSpliter.DefaultCutSplitterPosition = new Point(m_fWidth, 0);
-                EndCutSpliter.setTimpstampLabel(this.EndTimestamp);
+                EndCutSpliter.setTimestampLabel(this.EndTimestamp);
                 EndCutSpliter.CurrentSecond = CalcPositionToDuration(EndCutSpliter.CutSplitterPosition.X);
 
                 ThumbGrabber.DefaultPosition = new Point(0, 0);
-                ThumbGrabber.setTimpstampLabel(this.ThumbTimestamp);
+                ThumbGrabber.setTimestampLabel(this.ThumbTimestamp);
                 ThumbGrabber.CurrentSecond = CalcPositionToDuration(ThumbGrabber.Position.X);
 
                 m_bFirst = false;
@@ -616,7 +612,7 @@ namespace AudioRecorderFree.Controls
         private void PlayAreaGrid_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             //ignore when the cut splitter and thumb grabber are overlapped.
-            if (getDragedCutSplitter() == null)
+            if (getDraggedCutSplitter() == null)
             {
                 Point position = e.GetPosition(this);
 

@@ -238,13 +238,13 @@ namespace AudioRecorderFree.Controls {
         private bool DisposePlayerNoLock()
         {
             bool      res = false;
-            double fT = 0.0;
+            double fStartCutTimestamp = 0.0;
 
-            fT = EditorControl.getStartCutTimestamp();
+            fStartCutTimestamp = EditorControl.getStartCutTimestamp();
 
             // Progress is forced to the start cut. This bypasses the Play-only check in
             // setProgress.
-            setProgress(fT, this.PlayerProperties.Duration, true);
+            setProgress(fStartCutTimestamp, this.PlayerProperties.Duration, true);
 
             if (AppInfo.Player != null)
             {
@@ -260,7 +260,7 @@ namespace AudioRecorderFree.Controls {
 
                 // Progress is forced again after disposal, so the displayed position ends at the
                 // start cut.
-                setProgress(fT, this.PlayerProperties.Duration, true);
+                setProgress(fStartCutTimestamp, this.PlayerProperties.Duration, true);
 
                 if (PlayPauseChanged != null)
                 {
@@ -323,13 +323,13 @@ namespace AudioRecorderFree.Controls {
                     {
                         // True when the player was still there, i.e. the track played to its
                         // end rather than being stopped and released already.
-                        bool bDoReleased = DisposePlayerNoLock();
+                        bool bPlayerReleased = DisposePlayerNoLock();
 
                         PlayPauseButton.IsChecked = false;
 
-                        bDoReleased = this.ReleasePlayer() || bDoReleased;
+                        bPlayerReleased = this.ReleasePlayer() || bPlayerReleased;
 
-                        if (this.PlayerProperties.HasTrack == true && bDoReleased == true)
+                        if (this.PlayerProperties.HasTrack == true && bPlayerReleased == true)
                         {
                             if (!DoGoToNextProjectTrack(true) && this.PlayerProperties.Track != null)
                             {
@@ -485,11 +485,11 @@ namespace AudioRecorderFree.Controls {
                         {
                             VolumeControlButton.UpdateInteropPlayerVolume();
 
-                            double fT = EditorControl.getThumbTimestamp();
+                            double fThumbTimestamp = EditorControl.getThumbTimestamp();
 
-                            if (fT > 0)
+                            if (fThumbTimestamp > 0)
                             {
-                                AppInfo.Player.Seek(fT);
+                                AppInfo.Player.Seek(fThumbTimestamp);
                             }
 
                             // Pause on a paused player resumes it. The state is read again
@@ -558,18 +558,18 @@ namespace AudioRecorderFree.Controls {
                     // Seek order matters. The player seeks to the thumb first, then moves forward
                     // to the start cut only if the start cut is later. Example: thumb 3.0 and
                     // start cut 5.0 start at 5.0. Thumb 8.0 and start cut 5.0 start at 8.0.
-                    double fThumbTimentamp = EditorControl.getThumbTimestamp();
-                    if (fThumbTimentamp > 0)
+                    double fThumbTimestamp = EditorControl.getThumbTimestamp();
+                    if (fThumbTimestamp > 0)
                     {
-                        AppInfo.Player.Seek(fThumbTimentamp);
+                        AppInfo.Player.Seek(fThumbTimestamp);
                     }
 
-                    double fTime1 = EditorControl.getStartCutTimestamp();
-                    if (fTime1 >= 0)
+                    double fStartCutTimestamp = EditorControl.getStartCutTimestamp();
+                    if (fStartCutTimestamp >= 0)
                     {
-                        if (fTime1 > fThumbTimentamp)
+                        if (fStartCutTimestamp > fThumbTimestamp)
                         {
-                            AppInfo.Player.Seek(fTime1);
+                            AppInfo.Player.Seek(fStartCutTimestamp);
                         }
                     }
                     else

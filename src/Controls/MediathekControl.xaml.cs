@@ -4,7 +4,7 @@ using Peru;
 
 namespace AudioRecorderFree.Controls
 {
-    public partial class MediathekControl : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector
+    public partial class MediathekControl : System.Windows.Controls.UserControl
     {
         System.Windows.Media.Imaging.BitmapSource m_pIcon = null;
         System.Windows.Media.Imaging.BitmapSource m_pIconHover = null;
@@ -41,16 +41,16 @@ namespace AudioRecorderFree.Controls
             if (pISelFile != null)
             {
 
-                Peru.Uri pFile = null;
+                Peru.Uri pFolder = null;
                 if (pISelFile != null)
                 {
-                    pFile = pISelFile.SelectedFolder;
+                    pFolder = pISelFile.SelectedFolder;
                 }
 
                 // A null selection or one that is not a folder opens nothing.
-                if (pFile != null && pFile.IsFolder == true)
+                if (pFolder != null && pFolder.IsFolder == true)
                 {
-                    var path = Peru.Pathes.UriToNativePath(pFile );
+                    var path = Peru.Pathes.UriToNativePath(pFolder );
 
                     var windir = System.Environment.GetEnvironmentVariable("WINDIR");
                     var prc = new System.Diagnostics.Process();

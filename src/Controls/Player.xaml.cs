@@ -564,14 +564,14 @@ namespace AudioRecorderFree.Controls
                 }
             }
             
-            int _old = this.PlayerProperties.CurrentTrackIndex;
+            int iOldIdx = this.PlayerProperties.CurrentTrackIndex;
             // When there is no previous track, nothing is raised and nothing plays, but the player
             // has already been released.
             if ( this.PlayerProperties.GoToPreviousProjectTrack() )
             {
                 if (this.PlayerChangedProjectTrack != null)
                 {
-                    this.PlayerChangedProjectTrack(this, new RoutedPropertyChangedEventArgs<int>(_old, this.PlayerProperties.CurrentTrackIndex));
+                    this.PlayerChangedProjectTrack(this, new RoutedPropertyChangedEventArgs<int>(iOldIdx, this.PlayerProperties.CurrentTrackIndex));
                 }
                 if (bCanPlayPreviousTrack)
                 {
@@ -615,12 +615,12 @@ namespace AudioRecorderFree.Controls
         /// </summary>
         private bool DoGoToNextProjectTrack(bool bDoStartPlayingNextTrack)
         {
-            int _old = this.PlayerProperties.CurrentTrackIndex;
+            int iOldIdx = this.PlayerProperties.CurrentTrackIndex;
             if (this.PlayerProperties.GoToNextProjectTrack())
             {
                 if (this.PlayerChangedProjectTrack != null)
                 {
-                    this.PlayerChangedProjectTrack(this, new RoutedPropertyChangedEventArgs<int>(_old, this.PlayerProperties.CurrentTrackIndex));
+                    this.PlayerChangedProjectTrack(this, new RoutedPropertyChangedEventArgs<int>(iOldIdx, this.PlayerProperties.CurrentTrackIndex));
                 }
 
                 if (bDoStartPlayingNextTrack)

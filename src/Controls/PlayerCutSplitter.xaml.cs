@@ -30,7 +30,7 @@ namespace AudioRecorderFree.Controls
         bool m_bIsDrag = false;
         bool m_bIsHover = false;
         PlayerTimestamp m_pTimestampLabel = null;
-        double m_fTimetsamp = 0;
+        double m_fTimestamp = 0;
         BitmapSource m_pStartIcon;
         BitmapSource m_pStartIconHover;
         BitmapSource m_pEndIcon;
@@ -82,7 +82,7 @@ namespace AudioRecorderFree.Controls
         /// Stores a reference to a timestamp-label-control
         /// </summary>
         /// <param name="stampLabel"></param>
-        public void setTimpstampLabel(PlayerTimestamp stampLabel) { m_pTimestampLabel = stampLabel; }
+        public void setTimestampLabel(PlayerTimestamp stampLabel) { m_pTimestampLabel = stampLabel; }
 
 
         /// <summary>
@@ -98,12 +98,12 @@ namespace AudioRecorderFree.Controls
         /// </summary>
         public double CurrentSecond
         {
-            get { return m_fTimetsamp; }
+            get { return m_fTimestamp; }
             set
             {
-                m_fTimetsamp=value;
+                m_fTimestamp=value;
                 // The label receives the seconds, the current position and the default X.
-                if (TimestampLabel != null) TimestampLabel.SetPosition(m_fTimetsamp, CutSplitterPosition, DefaultCutSplitterPosition.X);
+                if (TimestampLabel != null) TimestampLabel.SetPosition(m_fTimestamp, CutSplitterPosition, DefaultCutSplitterPosition.X);
             }
         }
 

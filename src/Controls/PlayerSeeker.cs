@@ -21,7 +21,7 @@ namespace AudioRecorderFree.Controls
         /// <summary>
         /// Binds two-way by default, so a bound position follows user seeks without Mode=TwoWay.
         /// </summary>
-        public static readonly DependencyProperty SeekerPositionProperty = DependencyProperty.Register("SeekerPosition", typeof(double), typeof(PlayerSeeker), new FrameworkPropertyMetadata((double)0.0, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, new PropertyChangedCallback(OnSeekerPositionChanged)));
+        public static readonly DependencyProperty SeekerPositionProperty = DependencyProperty.Register("SeekerPosition", typeof(double), typeof(PlayerSeeker), new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, new PropertyChangedCallback(OnSeekerPositionChanged)));
 
 
         public PlayerSeeker() 
@@ -172,15 +172,15 @@ namespace AudioRecorderFree.Controls
         /// <param name="e"></param>
         protected override void OnThumbDragCompleted(DragCompletedEventArgs e)
         {
-            double halfStart = m_fDragStartedValue;
-            double halfEnd = this.Value;
+            double oldValue = m_fDragStartedValue;
+            double newValue = this.Value;
 
             // Set while m_bIsDragging is still true, so the change callback does not write Value
             // back.
-            this.SeekerPosition = halfEnd;
+            this.SeekerPosition = newValue;
             
             m_fDragStartedValue = -1.0;
-            RaiseSeekerPositionChangedEvent(halfStart, halfEnd);
+            RaiseSeekerPositionChangedEvent(oldValue, newValue);
 
             m_bIsDragging = false;
 
@@ -203,7 +203,7 @@ namespace AudioRecorderFree.Controls
                 // came from SeekerPosition (a position update during playback). Recording
                 // oldValue and returning leaves publishing to OnThumbDragCompleted.
                 bool bLeftMouseDown = System.Windows.Input.Mouse.LeftButton == System.Windows.Input.MouseButtonState.Pressed;
-                bool bIngoreLeftButton = true;
+                bool bIgnoreLeftButton = true;
                 Point posMouseOver;
                 bool bClickEventEnabled = false;
 
@@ -212,10 +212,10 @@ namespace AudioRecorderFree.Controls
                     posMouseOver = System.Windows.Input.Mouse.GetPosition(this);
                     // Coordinates of 0 count as outside, while ActualWidth and ActualHeight count
                     // as inside.
-                    bIngoreLeftButton = posMouseOver.X <= 0 || posMouseOver.Y <= 0 ||
+                    bIgnoreLeftButton = posMouseOver.X <= 0 || posMouseOver.Y <= 0 ||
                         posMouseOver.X > this.ActualWidth || posMouseOver.Y > this.ActualHeight;
 
-                    if (m_bIsDragging == false && bLeftMouseDown && !bIngoreLeftButton && !m_bSeekerPositionIsChanging)
+                    if (m_bIsDragging == false && bLeftMouseDown && !bIgnoreLeftButton && !m_bSeekerPositionIsChanging)
                     {
                         m_bIsDragging = true;
                         m_fDragStartedValue = oldValue;

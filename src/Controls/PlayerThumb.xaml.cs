@@ -23,7 +23,7 @@ namespace AudioRecorderFree.Controls
         BitmapSource m_pIcon;
         BitmapSource m_pIconHover;
         PlayerTimestamp m_pTimestampLabel = null;
-        double m_fTimetsamp = 0;
+        double m_fTimestamp = 0;
         
 
         #region construction
@@ -56,7 +56,7 @@ namespace AudioRecorderFree.Controls
         /// Stores a reference to a timestamp-label-control
         /// </summary>
         /// <param name="stampLabel"></param>
-        public void setTimpstampLabel(PlayerTimestamp stampLabel) { m_pTimestampLabel = stampLabel; }
+        public void setTimestampLabel(PlayerTimestamp stampLabel) { m_pTimestampLabel = stampLabel; }
 
 
         /// <summary>
@@ -73,12 +73,12 @@ namespace AudioRecorderFree.Controls
         /// </summary>
         public double CurrentSecond
         {
-            get { return m_fTimetsamp; }
+            get { return m_fTimestamp; }
             set
             {
-                m_fTimetsamp = value;
+                m_fTimestamp = value;
                 // The label receives the seconds, Position and the default X.
-                if (TimestampLabel != null) TimestampLabel.SetPosition(m_fTimetsamp, Position, DefaultPosition.X);
+                if (TimestampLabel != null) TimestampLabel.SetPosition(m_fTimestamp, Position, DefaultPosition.X);
             }
         }
 
