@@ -33,7 +33,7 @@ namespace AudioRecorderFree
 		private bool m_bShownHandled = false;
 		private WindowInteropHelper	m_ashInetWindowInteropHelper;
 		private AudioRecorderFree.Controls.SettingsMenuItem m_pSelectedMenuItem; 
-		private AudioRecorderFree.Dialogs.BaseSettingsPanel m_pSelectectSettingsPanel; 
+		private AudioRecorderFree.Dialogs.BaseSettingsPanel m_pSelectedSettingsPanel; 
 		private bool	m_bIsSettings = false; 							// if true settings view will show
 		private DispatcherTimer m_recordViewTimer;						// time recording activity	
 		private bool m_bIsCompactMode = false;							// if main window is in compact mode		
@@ -459,16 +459,16 @@ namespace AudioRecorderFree
 		{
 			// Later checks win, so settings comes before the editor and the editor before the main
 			// view.
-			String helpTopical = Constants.HelpTopic_MainGUI;
+			String helpTopic = Constants.HelpTopic_MainGUI;
 			if (AppInfo.IsEditMode)
 			{
-				helpTopical = Constants.HelpTopic_Editor;
+				helpTopic = Constants.HelpTopic_Editor;
 			}
 			if (m_bIsSettings)
 			{
-				helpTopical = Constants.HelpTopic_Settings;
+				helpTopic = Constants.HelpTopic_Settings;
 			}
-			MusicStudio.Interop.MusicStudio.ShowHelp(helpTopical);
+			MusicStudio.Interop.MusicStudio.ShowHelp(helpTopic);
 		}
 
 		private void LanguageButton_Click(object sender, System.EventArgs e)
@@ -512,7 +512,7 @@ namespace AudioRecorderFree
 				ShowStopRecordingMessage();
 				return;
 			}
-			if (m_pSelectedMenuItem == null || m_pSelectectSettingsPanel == null)
+			if (m_pSelectedMenuItem == null || m_pSelectedSettingsPanel == null)
 			{
 				CommonLabel_ItemClicked();
 			}
@@ -521,12 +521,10 @@ namespace AudioRecorderFree
 				// ChangeMenuPanel returns early when handed the already selected item, so the
 				// selection is cleared with nulls first; reselecting the same panel then makes it
 				// visible and retitles the view again.
-				var toBeChacedMenuItem = m_pSelectedMenuItem;
-				var toBeCahgedPanel = m_pSelectectSettingsPanel;
+				var toBeChangedMenuItem = m_pSelectedMenuItem;
+				var toBeChangedPanel = m_pSelectedSettingsPanel;
 				ChangeMenuPanel(null, "", null);
-				// The device is asked first, so a second press while it records toggles its pause
-				// instead of starting a new recording.
-				ChangeMenuPanel(toBeCahgedPanel, toBeCahgedPanel.MenuName, toBeChacedMenuItem);
+				ChangeMenuPanel(toBeChangedPanel, toBeChangedPanel.MenuName, toBeChangedMenuItem);
 			}
 			SettingsControlsUpdate(true);
 		}
@@ -587,6 +585,8 @@ namespace AudioRecorderFree
 			if (properties == null)
 				return;
 
+			// The device is asked first, so a second press while it records toggles its pause
+			// instead of starting a new recording.
 			if (AppInfo.PropertiesInfo.AudioInDevice.IsRecording)
 			{
 				AppInfo.PropertiesInfo.AudioInDevice.TogglePauseRecording();
@@ -942,16 +942,16 @@ namespace AudioRecorderFree
 						{
 							// ContainerFromItem returns null for items with no generated
 							// container, and those items are left unchanged.
-							ListBoxItem ItemTest = MediathekListBox.ItemContainerGenerator.ContainerFromItem(listItem) as ListBoxItem;
-							if (ItemTest != null) { 
+							ListBoxItem listBoxItem = MediathekListBox.ItemContainerGenerator.ContainerFromItem(listItem) as ListBoxItem;
+							if (listBoxItem != null) { 
 								if (enable)
 								{
-									ItemTest.IsEnabled = true;
+									listBoxItem.IsEnabled = true;
 								}
 								else
 								{
 
-									ItemTest.IsEnabled = false;
+									listBoxItem.IsEnabled = false;
 								}
 							}
 						}
@@ -1163,9 +1163,9 @@ namespace AudioRecorderFree
 		#region Settings
 		private void BackToMain_Click(object sender, RoutedEventArgs e)
 		{
-			if (m_pSelectectSettingsPanel != null)
+			if (m_pSelectedSettingsPanel != null)
 			{
-				m_pSelectectSettingsPanel.PanelClose();
+				m_pSelectedSettingsPanel.PanelClose();
 			}
 			AppInfo.PropertiesInfo.StoreCustomProperties();
 			// The library is reloaded from the new folder only when the output folder changed, and
@@ -1256,11 +1256,11 @@ namespace AudioRecorderFree
 			}
 			this.m_pSelectedMenuItem = pMenuItem;
 
-			if(this.m_pSelectectSettingsPanel != null)
+			if(this.m_pSelectedSettingsPanel != null)
 			{
-				this.m_pSelectectSettingsPanel.PanelClose();
+				this.m_pSelectedSettingsPanel.PanelClose();
 			}
-			this.m_pSelectectSettingsPanel = panel;
+			this.m_pSelectedSettingsPanel = panel;
 
 			if (this.m_pSelectedMenuItem != null && !this.m_pSelectedMenuItem.IsSelected)
 			{
@@ -1363,7 +1363,7 @@ namespace AudioRecorderFree
             // Two stored values are used: whether to ask, and the answer remembered when asking
             // was turned off. With neither stored, the dialog is shown, and with asking off and no
             // stored answer the delete goes ahead.
-            Boolean showMessageBox = AppInfo.DoShowMessageDialog(Constants.Registry_ShowMessage_DeleteTracks_Result, true);
+            Boolean doDelete = AppInfo.DoShowMessageDialog(Constants.Registry_ShowMessage_DeleteTracks_Result, true);
             if (AppInfo.DoShowMessageDialog(Constants.Registry_ShowMessage_DeleteTracks, true))
             {
                 String caption = Lang._("AudioRecorder.MainWindow.Delete.Caption", "Delete Record");
@@ -1377,9 +1377,9 @@ namespace AudioRecorderFree
                     AppInfo.SetShowMessageDialog(Constants.Registry_ShowMessage_DeleteTracks, false);
                     AppInfo.SetShowMessageDialog(Constants.Registry_ShowMessage_DeleteTracks_Result, messageBox.Result);
                 }
-                showMessageBox = messageBox.Result;
+                doDelete = messageBox.Result;
             }
-            if (showMessageBox)
+            if (doDelete)
             {
                 MusicTrack Item = AppInfo.MusicInfo.SelectedRecordTrack;
                 if (Item != null)

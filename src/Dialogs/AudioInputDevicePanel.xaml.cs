@@ -32,7 +32,7 @@ namespace AudioRecorderFree.Dialogs
 				this.Loaded += new RoutedEventHandler(AudioInputDevicePanel_Loaded);
 
 			m_pIcon = Application.Current.Resources["AudioRecorder.Settings.WhatHear"] as BitmapSource;
-			m_pIconInactiv = Application.Current.Resources["AudioRecorder.Settings.WhatHearInactiv"] as BitmapSource;
+			m_pIconInactive = Application.Current.Resources["AudioRecorder.Settings.WhatHearInactiv"] as BitmapSource;
 		}
 		#endregion
 
@@ -346,7 +346,7 @@ namespace AudioRecorderFree.Dialogs
             }
             else
             {
-                WhatHearIcon.Source = m_pIconInactiv;
+                WhatHearIcon.Source = m_pIconInactive;
                 SelectDeviceGrid.IsEnabled = true;
                 SelectDeviceGrid.Opacity = 1;
                 SelectDeviceCheckBox.IsChecked = true;
@@ -381,6 +381,6 @@ namespace AudioRecorderFree.Dialogs
         public static readonly bool IsInDesignMode = DesignerProperties.GetIsInDesignMode(new DependencyObject());
         private IAudioInDevice m_audioProject;
         private BitmapSource m_pIcon;
-        private BitmapSource m_pIconInactiv;
+        private BitmapSource m_pIconInactive;
     }
 }

@@ -66,13 +66,13 @@ namespace AudioRecorderFree.Dialogs
 		{
 			if(m_okButton !=null)
 			{
-				m_okButton.Click -= new RoutedEventHandler(m_okButton_MouseButtonUp);
+				m_okButton.Click -= new RoutedEventHandler(m_okButton_Click);
 			}
 			m_okButton = null;			
 				
 			if(m_cancelButton !=null)
 			{
-				m_cancelButton.Click -= new RoutedEventHandler(m_cancelButton_MouseButtonUp);
+				m_cancelButton.Click -= new RoutedEventHandler(m_cancelButton_Click);
 			}
 			m_cancelButton = null;			
 
@@ -177,12 +177,12 @@ namespace AudioRecorderFree.Dialogs
 			// first so that one click cannot call Close twice.
 			if(m_okButton !=null)
 			{
-				m_okButton.Click -= new RoutedEventHandler(m_okButton_MouseButtonUp);
+				m_okButton.Click -= new RoutedEventHandler(m_okButton_Click);
 			}				
 			m_okButton = this.Template.FindName("PART_OKButton", this) as Button;
 			if (m_okButton != null)
 			{
-				m_okButton.Click += new RoutedEventHandler(m_okButton_MouseButtonUp);
+				m_okButton.Click += new RoutedEventHandler(m_okButton_Click);
 				// Visibility and IsEnabled are both bound to ShowOkButton, so a hidden OK button
 				// is also disabled. The converter maps false to Collapsed.
 				var binding = new Binding("ShowOkButton");
@@ -198,13 +198,13 @@ namespace AudioRecorderFree.Dialogs
 				
 			if(m_cancelButton !=null)
 			{
-				m_cancelButton.Click -= new RoutedEventHandler(m_cancelButton_MouseButtonUp);
+				m_cancelButton.Click -= new RoutedEventHandler(m_cancelButton_Click);
 			}
 			m_cancelButton = this.Template.FindName("PART_CancelButton", this) as Button;
 				
 			if (m_cancelButton != null)
 			{
-				m_cancelButton.Click += new RoutedEventHandler(m_cancelButton_MouseButtonUp);
+				m_cancelButton.Click += new RoutedEventHandler(m_cancelButton_Click);
 				var binding = new Binding("ShowAbortButton");
 				binding.Source = this;
 				binding.Converter = new System.Windows.Controls.BooleanToVisibilityConverter();
@@ -252,7 +252,7 @@ namespace AudioRecorderFree.Dialogs
 		#endregion
 		
 		#region callback functions		
-		protected virtual void m_okButton_MouseButtonUp(object sender, RoutedEventArgs e)
+		protected virtual void m_okButton_Click(object sender, RoutedEventArgs e)
 		{
             // CanClose gets false for OK and true for cancel. With several subscribers only the
             // last handler's return value counts, as with any multicast delegate.
@@ -262,7 +262,7 @@ namespace AudioRecorderFree.Dialogs
 			this.Close();
 		}
 
-        protected virtual void m_cancelButton_MouseButtonUp(object sender, RoutedEventArgs e)
+        protected virtual void m_cancelButton_Click(object sender, RoutedEventArgs e)
 		{
             if (CanClose != null && !CanClose(true))
                 return;
@@ -316,7 +316,7 @@ namespace AudioRecorderFree.Dialogs
         [Category("Layout")]
         public object BottomContent
         {
-            get { return (object)GetValue(BaseDialog.BottomContentProperty); }
+            get { return GetValue(BaseDialog.BottomContentProperty); }
             set { SetValue(BaseDialog.BottomContentProperty, value); }
         }
 

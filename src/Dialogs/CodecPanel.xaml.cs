@@ -37,7 +37,7 @@ namespace AudioRecorderFree.Dialogs
             if (!CodecPanel.IsInDesignMode)
             {
                 // Needs InitializeComponent first, since the named buttons exist only after it.
-                checkFeatuesSupported();
+                checkFeaturesSupported();
 
                 ICodec forcedSingleCodec = null;
 
@@ -61,39 +61,39 @@ namespace AudioRecorderFree.Dialogs
  
                     // Matches the XAML names, e.g. a codec named MP3 finds CodecButton_MP3.
                     // Collapsed buttons are still found and bound here.
-                    ToggleButton buttOnStack = GetAvailableCodecButton(this.CodecStackPanel, codec.Name);
+                    ToggleButton codecButton = GetAvailableCodecButton(this.CodecStackPanel, codec.Name);
                     if ((m_bForcedToSingleCodec == true) && (forcedSingleCodec != codec))
                     {
-                        if (buttOnStack != null)
+                        if (codecButton != null)
                         {
-                            this.CodecStackPanel.Children.Remove(buttOnStack);
+                            this.CodecStackPanel.Children.Remove(codecButton);
                         }
 
                         continue;
                     }
 
-                    if (buttOnStack == null)
+                    if (codecButton == null)
                     {
                         // Codecs without a button in the XAML get a plain ToggleButton appended to
                         // the panel.
-                        buttOnStack = CreateNewCodecButton(codec.Name);
-                        this.CodecStackPanel.Children.Add(buttOnStack);
+                        codecButton = CreateNewCodecButton(codec.Name);
+                        this.CodecStackPanel.Children.Add(codecButton);
                     }
 
                     // set the datacontext property to the button to access the codec and its properties
-                    buttOnStack.DataContext = codec;
+                    codecButton.DataContext = codec;
 
                     // check if button has to be checked
                     if (selectedCodecId == codec.ID)
                     {
                         // Only a codec whose ID equals the stored one is checked. If none matches,
                         // nothing is selected and no settings page is loaded.
-                        buttOnStack.IsChecked = true;
-                        this.selectedButton = buttOnStack;
+                        codecButton.IsChecked = true;
+                        this.selectedButton = codecButton;
                     }
                     else
                     {
-                        buttOnStack.IsChecked = false;
+                        codecButton.IsChecked = false;
                     }
                 }
 
@@ -133,7 +133,7 @@ namespace AudioRecorderFree.Dialogs
             }
             this.m_onSettingsPageLoadedCallback = null;
         }
-        private void checkFeatuesSupported()
+        private void checkFeaturesSupported()
         {
             if (!AppInfo.Features.EnableMp3Support)
             {
@@ -309,7 +309,7 @@ namespace AudioRecorderFree.Dialogs
             else
             {
                 // Falls back to the shared selection when no button matched the stored codec ID.
-                codec = ((ISelectedCodec)AppInfo.PropertiesInfo).Codec;
+                codec = AppInfo.PropertiesInfo.Codec;
             }
 
             if (codec == null)

@@ -35,7 +35,7 @@ namespace AudioRecorderFree.Dialogs
       // The designer skips the menu build, which calls into the native ainet library.
       if (!IsInDesignMode)
       {
-        this.OnInitSerciveMenu();
+        this.OnInitServiceMenu();
       }
     }
 
@@ -45,7 +45,7 @@ namespace AudioRecorderFree.Dialogs
     /// Buttons are added in a fixed order: marketplace, more downloads, then the in-app messages,
     /// and last the manual update check.
     /// </summary>
-    public void OnInitSerciveMenu()
+    public void OnInitServiceMenu()
     {
       int menuID = -1;
       IntPtr stringPtr = IntPtr.Zero;
@@ -204,8 +204,7 @@ namespace AudioRecorderFree.Dialogs
     // event handler for service menu buttons
     private void ServiceMenuButton_OnClick(object sender, RoutedEventArgs e)
     {
-      var button = sender as FrameworkElement;
-      var id = ((ServiceMenuButton)button).AinetMenuID;
+      var id = ((ServiceMenuButton)sender).AinetMenuID;
       if (id == (int)Ash_Inet2.AinetMenuID.MOREDOWNLOADS)
       {
         AshInetManager.OpenWebTargetInBrowser2("moredownloads", "x-pos=service_menu");
@@ -224,7 +223,7 @@ namespace AudioRecorderFree.Dialogs
     // event handler for in-app message buttons
     private void ServiceInAppMessageButton_OnClick(object sender, RoutedEventArgs e)
     {
-      var button = (ServiceMenuButton)(sender as FrameworkElement);
+      var button = (ServiceMenuButton)sender;
       // The badge and the global counters are updated before the message is executed, so the
       // update happens even when the result closes the app. A message whose badge is already
       // collapsed was read before and counts down no further.
